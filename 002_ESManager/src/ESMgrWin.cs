@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Xml.XPath;
 using System.Windows.Forms;
-using TM1ODataNet;
 using TM1APINet;
 using RenneNia;
 using ESObjects;
-using TM1X64APINet;
-using CPCExceptions;
 using System.Security.Principal;
 
 namespace ESManager
@@ -159,6 +156,7 @@ namespace ESManager
                                     camPassport = MiscUtils.CAMPassportGet(camConn);
                                     if (string.IsNullOrEmpty(camPassport))
                                         throw new System.Exception("Unable to get CAM passport using dispatch URI [" + tm1Connection.CamUri + "]");
+                                    tm1Connection.CamPassport = camPassport;
                                 }
                                 Api.TM1SystemServerConnectWithCAMPassport(tm1Connection, false);
                                 break;

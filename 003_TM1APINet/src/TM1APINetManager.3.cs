@@ -7,8 +7,6 @@ using System.Linq;
 namespace TM1APINet
 {
     using RenneNia;
-    using ESDotNET;
-    using ESODataNet;
     using ESObjects;
 
 

@@ -15,8 +15,6 @@ namespace TM1APINet
     {
         #region dll method declaration
 
-        [DllImport("tm1api.dll")]
-        private static extern IntPtr TM1ServerProcesses();                      // 9.5.2 modified
         #endregion
 
         #region From TM1APIDefs.cs

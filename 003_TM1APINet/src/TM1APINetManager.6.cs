@@ -20,8 +20,6 @@ namespace TM1APINet
 
         #region TM1APINetManager Subsets
 
-        [DllImport("tm1api.dll")]
-        private static extern IntPtr TM1SubsetExpression();
         #endregion
 
         #endregion TM1APINetManager Imports

@@ -10,8 +10,6 @@ namespace TM1APINet
     public partial class TM1APINetManager
     {
         #region "TM1 API Entry Points"
-        [DllImport("tm1api.dll", EntryPoint = "TM1DimensionSubsets")]
-        private static extern IntPtr TM1DimensionSubsets();
         #endregion
         /// <summary>
         /// Retrieves element attributes for each member included in a subset

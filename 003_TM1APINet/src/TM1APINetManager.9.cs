@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 
 using RenneNia;
 using ESObjects;
-using TM1ODataNetx64;
 
 namespace TM1APINet
 {

@@ -7,7 +7,6 @@ using ESObjects;
 using System.IO;
 using EvviTix.ES;
 using static EvviTix.ES.Log;
-using EvviTix.TM1;
 using System.Collections;
 
 namespace TM1APINet
@@ -417,7 +416,7 @@ namespace TM1APINet
             Func<ESPublishedView, List<ESDataColumnInfo>> getViewColumns,
             Func<ESPublishedView, ESRow, Hashtable> getMappedValues,
             Func<ESPublishedView, ESViewDefn> getViewDefn,
-            Managed.RequestContextNet context)
+            EvviTix.ES.Managed.RequestContextNet context)
         {
             _oDataNet.ESViewBySql(sql, outputStream, getPublishedView, getViewColumns, getMappedValues,
                 getViewDefn, context);

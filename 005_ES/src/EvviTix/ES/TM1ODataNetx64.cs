@@ -23,7 +23,13 @@ namespace EvviTix.ES
 		Chores = 18, 
 		Applications = 19, 
 		Extracts = 20, 
-		StoredProcedures = 21
+		StoredProcedures = 21, 
+		Subset = 22, 
+		Core = 23, 
+		Content = 24, 
+		DataSvcHelper = 25, 
+		TM1API_Pools = 26, 
+		User = 27
 	}
 
 	/// <summary>
@@ -48,6 +54,7 @@ namespace EvviTix.ES
 		Warning = 3, 
 		Info = 4, 
 		Trace = 5, 
-		Debug = 6
+		Debug = 6, 
+		Debug5 = 7
 	}
 }
