@@ -241,6 +241,17 @@ namespace TM1APINet
       }
 
     }
+    /// <summary>
+    /// Returns the CAM dispatch URI that the server gives its clients in its configuration.
+    /// </summary>
+    public string TM1CAMDispatchUriGet(TM1Connection connection)
+    {
+      if (!String.IsNullOrEmpty(connection.ODATAUrl))
+        _oDataNet.SetConnection(connection);
+      ESObjects.TM1ServerInformation configInfo = _oDataNet.GetServerInformation();
+      return configInfo != null ? configInfo.ClientCAMURI : "";
+    }
+
     public void UpdateSettings(ConfigNet Config)
     {
       _config = Config.GetESConfig();

@@ -468,7 +468,7 @@ namespace TM1APINet
         /// <param name="filters">QueryFilters to be used to retrieve the list of cubes</param>
         /// <param name="PublishedViews">List of Published Views.  If Filters.Published == true, this must be provided</param>
         /// <returns>A List of Cubes</returns>
-        public ESCubeList TM1ServerCubes(QueryFilters filters, List<ESViewDefn> PublishedViews)
+        public ESCubeList TM1ServerCubes(QueryFilters filters, List<ESViewDefn> PublishedViews = null)
         {
             // The list comes from the web API and is then filtered in place.
             ESCubeList lList = _oDataNet.TM1ServerCubes(filters);
@@ -950,7 +950,7 @@ namespace TM1APINet
 
             // The subset is built flat (BuildHierarchy false). It is cached only when addToCache
             // is true.
-            return TM1SubsetByDefn<ESSubsetDefn>(cDefn, BuildHierarchy: false, addToCache: addToCache);
+            return TM1SubsetByDefn<ESSubsetDefn>(cDefn, loadLookup: false, addToCache: addToCache);
         }
 
         /// <summary>
@@ -1269,7 +1269,7 @@ namespace TM1APINet
             cDefn.Attributes.Add(new ESAttributeDefn() { Name = AttrName4 });
             cDefn.Attributes.Add(new ESAttributeDefn() { Name = AttrName5 });
 
-            return TM1SubsetByDefn<ESSubsetDefn>(cDefn, BuildHierarchy: false, addToCache: false);
+            return TM1SubsetByDefn<ESSubsetDefn>(cDefn, loadLookup: false, addToCache: false);
         }
 
         /// <summary>

@@ -538,6 +538,15 @@ namespace TM1APINet
             TM1ViewClearByDefn(viewDefn, false);
         }
         /// <summary>
+        /// Clear or zero out the view the definition names.
+        /// </summary>
+        /// <param name="viewDefn">The view to be cleared.</param>
+        /// <param name="privateView">Is this a private view.</param>
+        protected void TM1ViewClearByDefn(ESViewDefn viewDefn, bool privateView)
+        {
+            _oDataNet.ZeroOutView(viewDefn.CubeName, viewDefn.ViewName, privateView);
+        }
+        /// <summary>
         /// Process rows from a TM1 view.
         /// </summary>
         /// <param name="hViewDataPool">View data pool.</param>

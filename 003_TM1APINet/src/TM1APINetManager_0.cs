@@ -574,7 +574,7 @@ namespace TM1APINet
             vd.ViewName = ViewName;
             vd.UseLabels = UseLabels;
             vd.SandboxName = SandboxName;
-            return TM1ViewByDefn(vd, dependencyCheck: false);
+            return TM1ViewByDefn(vd, privateView: false);
         }
 
         public void TM1SandboxViewByXML(string ViewDefnXML, String SandboxName)
