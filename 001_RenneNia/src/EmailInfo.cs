@@ -67,25 +67,12 @@ namespace RenneNia
         /// <summary>
         /// Email Success Subject
         /// </summary>
-        public string SuccessSubject { get { return mailMessage.Subject; } set { mailMessage.Subject = value; } }
+        public string SuccessSubject { get; set; }
 
         /// <summary>
         /// Email Success Body
         /// </summary>
-        public string SuccessBody
-        {
-            // Reads the shared message body, so after SendErrorEmail this returns the error body,
-            // not the last success body set.
-            get
-            {
-                return mailMessage.Body;
-            }
-            set
-            {
-                mailMessage.Body = value;
-            }
-
-        }
+        public string SuccessBody { get; set; }
 
         /// <summary>
         /// Success Email Recipients
@@ -142,8 +129,6 @@ namespace RenneNia
             if (string.IsNullOrEmpty(SuccessRecipients) || !NotifyOnSuccess) return;
 
             mailMessage.To.Clear();
-            // SuccessSubject reads the message's own subject, so after an error send this resends
-            // the error subject and body.
             mailMessage.Subject = SuccessSubject;
             mailMessage.Body = SuccessBody;
 

@@ -85,12 +85,10 @@ namespace RenneNia
                     {
                         // Any positive double counts as true; 0 and negatives count as false.
                         boolValue = (double)oValue > 0 ? true : false;
-                        return FormatBoolean(format, boolValue);                         
                     }
                     else if (oValue.GetType() == typeof(bool))
                     {
                         boolValue = (bool)oValue;
-                        return FormatBoolean(format, boolValue);
                     }
                     else if (oValue.GetType() == typeof(string))
                     {
@@ -100,8 +98,8 @@ namespace RenneNia
                             return oValue.ToString();                    
                     }
 
-                    // Reached for strings, and for any type not matched above, with boolValue
-                    // still false, so those are written as the false value.
+                    // Strings, and any type not matched above, keep boolValue false, so those
+                    // are written as the false value.
                     if (tm1Type == "string")
                         return FormatBoolean(format, boolValue);                        
                     else                                            

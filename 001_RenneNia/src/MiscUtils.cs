@@ -1084,7 +1084,7 @@ namespace RenneNia
 
                             int tokenKeyPos = token.IndexOf("cam_passport=");
 
-                            if (tokenKeyPos > 0)
+                            if (tokenKeyPos != -1)
                             {
                                 camPassportString = token.Substring(
                                     tokenKeyPos + "cam_passport=".Length,
