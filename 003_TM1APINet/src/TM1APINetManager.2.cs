@@ -159,6 +159,13 @@ namespace TM1APINet
           _API_Build = fi.ProductBuildPart;
         }
       }
+      else if (Environment.OSVersion.Platform == PlatformID.Unix)
+      {
+        // A Unix shared library has no file version, so the library is asked for its own.
+        int version = TM1SystemServerVersionGet();
+        _API_Major_Version = version / 100;
+        _API_Minor_Version = version % 100;
+      }
     }
 
     public Boolean IsTraceEnabled(AppSection section, LogLevel level)
@@ -273,8 +280,9 @@ namespace TM1APINet
       if (_use_OData == false)
       {
         // On the native path, Disconnect is only called if tm1api.dll is loaded in the process. A
-        // finalizer running before any load then never calls into the native library.
-        if (GetModuleHandle("tm1api.dll") != System.IntPtr.Zero)
+        // finalizer running before any load then never calls into the native library. On Unix,
+        // which has no GetModuleHandle, Disconnect is always called.
+        if (Environment.OSVersion.Platform == PlatformID.Unix || GetModuleHandle("tm1api.dll") != System.IntPtr.Zero)
           Disconnect();
       }
       else
