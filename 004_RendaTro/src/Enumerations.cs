@@ -11,6 +11,8 @@ namespace RendaTro
         Dimension,
         Hierarchy,
         Parent,
+        None = NotApplicable,
+        NotSet = NotApplicable,
     }
 
     public enum MigrateActionSetterType
@@ -63,7 +65,8 @@ namespace RendaTro
         [EnumMember(Value = "TM1Predefined"), Obsolete()]
         Predefined,
         [EnumMember(Value = "TM1UserPrompted"), Obsolete()]
-        UserPrompted
+        UserPrompted,
+        Unknown = None
     }
 
     public enum RelationshipType
@@ -103,7 +106,8 @@ namespace RendaTro
         Unmatched,
         Inconsistent,
         Ignore,
-        Warning
+        Warning,
+        Updated
     }
 
     /// <summary>
@@ -182,7 +186,9 @@ namespace RendaTro
         ViewData,
         ViewDatas,
         Hierarchies,
-        Hierarchy
+        Hierarchy,
+        PrivateViews,
+        SubsetPrivate = PrivateSubset
     }
 
     public enum ContextMenuType

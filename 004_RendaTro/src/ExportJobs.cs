@@ -10,12 +10,10 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Xml.Serialization;
 using System.Security.Permissions;
-using ESMgrWin;
 using ESObjects;
 using RenneNia;
 using Telerik.Windows.Controls;
 using Newtonsoft.Json;
-using TM1ODataNetx64;
 using Application = System.Windows.Application;
 
 namespace RendaTro {

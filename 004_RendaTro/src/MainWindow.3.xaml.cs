@@ -13,6 +13,8 @@ using Microsoft.Win32;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
+using ViewDefn = RendaTro.CompareTM1ViewDefn;
+using PAObject = ESObjects.ESView;
 
 namespace RendaTro
 {

@@ -44,9 +44,7 @@ namespace RendaTro
 
         public Connection DestinationConnection
         {
-            // The destination is read from the loaded "All Objects" item, so it is null until a
-            // load has finished successfully.
-            get { return _allObjectsTreeItem != null ? _allObjectsTreeItem.ChildConnection : null; }
+            get { return _destinationConnection; }
         }
 
         #endregion

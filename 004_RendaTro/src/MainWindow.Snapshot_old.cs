@@ -9,9 +9,6 @@ using System.Windows;
 
 using Telerik.Windows.Controls;
 
-using RendaTro.ObjectVisual;
-
-using ESCommon;
 using ESObjects;
 
 using Newtonsoft.Json;

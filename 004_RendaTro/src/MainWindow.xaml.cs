@@ -9,7 +9,6 @@ using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Data;
 using Telerik.Windows.Documents.FormatProviders.Html;
 using Telerik.Windows.Documents.Model;
-using TM1APIMgr;
 using Connection = RendaTro.Connection;
 
 using System;
@@ -29,7 +28,6 @@ using Telerik.Windows.Controls.RibbonView;
 using System.Xml.Schema;
 using System.Windows.Markup;
 using System.Windows.Media.Converters;
-using Dimension = RendaTro.Dimension;
 using Window = System.Windows.Window;
 
 using System.Security;
@@ -42,18 +40,13 @@ namespace RendaTro
     public partial class MainWindow : Window
     {
         #region Public Variables
-        private TreeItemArgs _treeItemArgs = new TreeItemArgs();
-        private TreeItem _clickedTreeItem = new TreeItem();
         private UserSettings _userSettings = null;
         private SelectionType _treeItemSelection = SelectionType.None;
         private bool? _suppressLargeViewMessages = null;
         private bool? _processLargeView = null;
-        private ProgressWindow _progressWindow = null;
         #endregion Public Variables
 
         #region PrivateVariables
-        private TreeItem _allObjectsTreeItem = new TreeItem();
-        private Connection _sourceConnection = null;
         private Connection _destinationConnection = null;
         private Migration _migrationProfile;
         public Snapshot _snapshotProfile;

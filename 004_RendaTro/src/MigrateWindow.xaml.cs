@@ -9,6 +9,7 @@ using System.Windows.Documents;
 using System.Runtime.Serialization;
 using Microsoft.Win32;
 using System.Windows.Forms;
+using CbtHook;
 
 // ENH 369687 - All Timestamps 
 namespace RendaTro

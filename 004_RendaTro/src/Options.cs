@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows;
 using Telerik.Windows.Controls;
-using RendaTro.Logger;
 
 
 namespace RendaTro

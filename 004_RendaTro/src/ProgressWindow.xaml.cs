@@ -134,5 +134,11 @@ namespace RendaTro
     void UpdateStatus(String status);
 
     void UpdateStatus(string status, double progress);
+
+    /// <summary>
+    /// Long-running work should poll Canceled and stop on its own, since nothing here
+    /// interrupts it.
+    /// </summary>
+    bool Canceled { get; }
   }
 }

@@ -5,9 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Serialization;
 using Telerik.Windows.Controls;
-using ESMgrWin;
 using ESObjects;
-using TM1ODataNetx64;
 
 namespace RendaTro {
     /// <summary>
@@ -177,7 +175,7 @@ namespace RendaTro {
     [DataContract(Namespace = "")]
     [KnownType(typeof(ESView))]
     [KnownType(typeof(ESViewDefn))]
-    public class CompareViewDataDefn : CompareDefn, ICloneable {
+    public partial class CompareViewDataDefn : CompareDefn, ICloneable {
         [DataMember(IsRequired = false, EmitDefaultValue = false)]
         public string Name { get; set; }
         [DataMember(IsRequired = false, EmitDefaultValue = false)]

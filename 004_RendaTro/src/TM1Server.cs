@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Windows;
 using System.Windows.Forms;
-using TM1ODataNetx64.TM1API;
 using ESObjects;
 using RenneNia;
 using ProcessStartInfo = RenneNia.ProcessStartInfo;
@@ -14,7 +13,7 @@ using RendaTro.Properties;
 
 namespace RendaTro
 {
-    public class TM1Server : Server
+    public partial class TM1Server : Server
     {
         #region Private Variables
 
@@ -432,7 +431,7 @@ namespace RendaTro
                     IncludeControlObjects = IncludeControlObjects,
                     NameFilters = nameFilters
                 };
-                dims = _tm1ApiNetManager.TM1ServerDimensions(filters);
+                dims = _tm1ApiNetManager.TM1ServerDimensions(filters, null);
             }
             return dims;
         }
@@ -2642,7 +2641,7 @@ namespace RendaTro
                     password = this._connection.Password;
                 }
 
-                var connectionInstance = new TM1Connection();
+                var connectionInstance = new RenneNia.TM1Connection();
                 connectionInstance.AuthType = "Basic";
                 connectionInstance.ODATAUrl = this._connection.ODataURI;
                 connectionInstance.UserName = username;
@@ -2694,11 +2693,11 @@ namespace RendaTro
                         string camPassport = string.Empty;
                         if (_connection.TM1ConnectionMethod == TM1ConnectionType.CAMPassportIntegrated)
                         {
-                            camPassport = MiscUtils.CAMPassportGet(new TM1Connection { CamUri = this._connection.CognosGatewayURI, VersionMajor = _tm1ApiNetManager.API_Major_Version, VersionMinor = _tm1ApiNetManager.API_Minor_Version, Proxy = this._connection.Proxy });
+                            camPassport = MiscUtils.CAMPassportGet(new RenneNia.TM1Connection { CamUri = this._connection.CognosGatewayURI, VersionMajor = _tm1ApiNetManager.API_Major_Version, VersionMinor = _tm1ApiNetManager.API_Minor_Version, Proxy = this._connection.Proxy });
                         }
                         else if (_connection.TM1ConnectionMethod == TM1ConnectionType.CAMPassportPredefined)
                         {
-                            camPassport = MiscUtils.CAMPassportGet(new TM1Connection { CamUri = this._connection.CognosGatewayURI, VersionMajor = _tm1ApiNetManager.API_Major_Version, VersionMinor = _tm1ApiNetManager.API_Minor_Version, Proxy = this._connection.Proxy, UserName = this._connection.Username, Password = this._connection.Password });
+                            camPassport = MiscUtils.CAMPassportGet(new RenneNia.TM1Connection { CamUri = this._connection.CognosGatewayURI, VersionMajor = _tm1ApiNetManager.API_Major_Version, VersionMinor = _tm1ApiNetManager.API_Minor_Version, Proxy = this._connection.Proxy, UserName = this._connection.Username, Password = this._connection.Password });
                         }
                         else if (_connection.TM1ConnectionMethod == TM1ConnectionType.CAMPassportUserPrompted)
                         {
@@ -2716,7 +2715,7 @@ namespace RendaTro
                                     password = loginDialog.TextBoxTM1Password.Password;
                                 }
                             }
-                            camPassport = MiscUtils.CAMPassportGet(new TM1Connection { CamUri = this._connection.CognosGatewayURI, VersionMajor = _tm1ApiNetManager.API_Major_Version, VersionMinor = _tm1ApiNetManager.API_Minor_Version, Proxy = this._connection.Proxy, UserName = username, Password = password });
+                            camPassport = MiscUtils.CAMPassportGet(new RenneNia.TM1Connection { CamUri = this._connection.CognosGatewayURI, VersionMajor = _tm1ApiNetManager.API_Major_Version, VersionMinor = _tm1ApiNetManager.API_Minor_Version, Proxy = this._connection.Proxy, UserName = username, Password = password });
                         }
 
                         // An empty passport throws, so the following check always holds.
@@ -2726,7 +2725,7 @@ namespace RendaTro
                         }
                         if (!string.IsNullOrEmpty(camPassport))
                         {
-                            var connectionInstance = new TM1Connection();
+                            var connectionInstance = new RenneNia.TM1Connection();
                             connectionInstance.AuthType = "CAMPassport";
                             connectionInstance.ODATAUrl = this._connection.ODataURI;
                             connectionInstance.CamPassport = camPassport;
@@ -2743,7 +2742,7 @@ namespace RendaTro
                     else if (!string.IsNullOrEmpty(_connection.CAMNamespace))
                     {
                         //Create instance of ConnectionInstance if the connection property values are set
-                        var conn = new TM1Connection();
+                        var conn = new RenneNia.TM1Connection();
                         conn.CertFile = this._connection.CertFile;
                         conn.CertID = this._connection.CertID;
                         conn.TM1Server = this._connection.ServerName;
@@ -2854,7 +2853,7 @@ namespace RendaTro
                 throw new Exception("Invalid TM1 Bin Path: " + e.Message);
             }
 
-            var connectionInstance = new TM1Connection();
+            var connectionInstance = new RenneNia.TM1Connection();
             connectionInstance.AuthType = "Integrated";
             connectionInstance.ODATAUrl = this._connection.ODataURI;
 
@@ -2871,7 +2870,7 @@ namespace RendaTro
                 // This replaces the current API manager with a new one built from the connection's
                 // configuration.
                 _tm1ApiNetManager = TM1APINetManagerEx.Create(_connection.GetESConfig());
-                namespaces = MiscUtils.CAMNamespacesGet(new TM1Connection { CamUri = _tm1ApiNetManager.CAM_Dispatch_Uri, VersionMajor = _tm1ApiNetManager.API_Major_Version, VersionMinor = _tm1ApiNetManager.API_Minor_Version, Proxy = this._connection.Proxy });
+                namespaces = MiscUtils.CAMNamespacesGet(new RenneNia.TM1Connection { CamUri = _tm1ApiNetManager.CAM_Dispatch_Uri, VersionMajor = _tm1ApiNetManager.API_Major_Version, VersionMinor = _tm1ApiNetManager.API_Minor_Version, Proxy = this._connection.Proxy });
             }
             return namespaces;
         }

@@ -18,7 +18,7 @@ namespace RendaTro
     /// looping.
     /// </summary>
     [DataContract(IsReference = true, Namespace = "")]
-    public class TreeItem : IComparable<TreeItem>, INotifyPropertyChanged
+    public partial class TreeItem : IComparable<TreeItem>, INotifyPropertyChanged
     {
         /// <summary>
         /// objectData lets several items share one ObjectData; null gives this item its own.

@@ -256,7 +256,7 @@ namespace TM1RestServer
                 using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
                 {
                     string body = reader.ReadToEnd();
-                    r.Body = body.Trim().Length > 0 ? JToken.Parse(body) : null;
+                    r.Body = body.Trim().Length == 0 ? null : (ctx.Request.ContentType ?? "json").Contains("json") ? JToken.Parse(body) : new JValue(body);
                 }
                 JToken result;
                 lock (Model)

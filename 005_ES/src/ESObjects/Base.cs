@@ -82,6 +82,13 @@ namespace ESObjects
     [Serializable]
     public class ProcessDefnQueryFilters
     {
+        public bool IncludeParameters { get; set; }
+        public bool IncludeProlog { get; set; }
+        public bool IncludeMetadata { get; set; }
+        public bool IncludeData { get; set; }
+        public bool IncludeEpilog { get; set; }
+        public bool IncludeDatasource { get; set; }
+        public bool IncludeVariables { get; set; }
     }
 
     /// <summary>

@@ -181,6 +181,7 @@ namespace ESObjects
     /// </summary>
     public enum ESProcessDatasourceType
     {
-        ESProcessDatasourceCubeView
+        ESProcessDatasourceCubeView,
+        ODBC
     }
 }
