@@ -55,6 +55,8 @@ namespace RendaTro
             CommandLineArgs commandLineArgs = new CommandLineArgs();
             if (e.Args.Length > 0)
             {
+                // No main window for a command-line run: StartupUri is read after this event.
+                StartupUri = null;
                 // Flags may come in any order and unknown arguments are skipped; the value after
                 // "-f" or "-command" is also run through the switch.
                 for (int arg = 0; arg < e.Args.Length; arg++)

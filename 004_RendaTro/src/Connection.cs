@@ -115,12 +115,13 @@ namespace RendaTro
         }
 
         /// <summary>
-        /// This is being used for customize you form
+        /// This is being used for customize you form. Both hold a System.Windows.Visibility, typed
+        /// object so that the connection classes load and serialize where WPF is absent.
         /// </summary>
-        public System.Windows.Visibility SourceVisibility { get; set; }
+        public object SourceVisibility { get; set; }
         /// <summary>
         /// This is being used for customize you form
         /// </summary>
-        public System.Windows.Visibility DestinationVisibility { get; set; }
+        public object DestinationVisibility { get; set; }
     }
 }

@@ -97,15 +97,15 @@ namespace RendaTro
                 else if (clickedTreeItem.Object == ObjectType.Cube)
                 {
                     //We clicked on a Cube tree item.
-                    viewDatasTreeItem = clickedTreeItem.FindChildTreeItemByName("View Data");
-                    // When a cube is clicked, both folders are its direct children. Either lookup
-                    // may be null, and then the dialog step is skipped.
+                    viewDatasTreeItem = clickedTreeItem.FindChildTreeItemByName("View Data") ?? NewViewDatasTreeItem(clickedTreeItem);
+                    // When a cube is clicked, both folders are its direct children; a cube with no
+                    // View Data folder yet gets a new one.
                     viewsTreeItem = clickedTreeItem.FindChildTreeItemByName("Views");
                 }
                 else if (clickedTreeItem.Object == ObjectType.View || clickedTreeItem.Object == ObjectType.PrivateView)
                 {
                     //We clicked on a View.
-                    viewDatasTreeItem = clickedTreeItem.ParentTreeItem.ParentTreeItem.FindChildTreeItemByName("View Data");
+                    viewDatasTreeItem = clickedTreeItem.ParentTreeItem.ParentTreeItem.FindChildTreeItemByName("View Data") ?? NewViewDatasTreeItem(clickedTreeItem.ParentTreeItem.ParentTreeItem);
                     // A view row sits under Views, which sits under the cube, so two levels up
                     // reaches the cube that owns the View Data folder.
                     viewsTreeItem = clickedTreeItem.ParentTreeItem;
@@ -200,7 +200,14 @@ namespace RendaTro
                         else 
                         { 
                             //Either it does not already exist or we are now editing mode.
-                            createdTreeItem = AddOrReturnTreeItem(viewDatasTreeItem, viewDataDefn.Name, ObjectType.ViewData, this._sourceConnection); 
+                            // AddOrReturnTreeItem makes no ViewData item for the source connection, so
+                            // the item is made without one and takes the cube's source server, as at load.
+                            if (!viewDatasTreeItem.ParentTreeItem.TreeItems.Contains(viewDatasTreeItem))
+                            {
+                                viewDatasTreeItem.ParentTreeItem.TreeItems.Add(viewDatasTreeItem);
+                            }
+                            createdTreeItem = AddOrReturnTreeItem(viewDatasTreeItem, viewDataDefn.Name, ObjectType.ViewData);
+                            createdTreeItem.SourceServer = viewDatasTreeItem.ParentTreeItem.SourceServer;
                             // A fresh or edited view data is marked as Updated on both sides,
                             // which marks it as differing from what the servers hold.
                             createdTreeItem.SourceStatus = createdTreeItem.DestinationStatus = StatusType.Updated;
@@ -254,6 +261,15 @@ namespace RendaTro
             }
 
             return createdTreeItem;
+        }
+
+        /// <summary>
+        /// A cube's "View Data" item for its first view data object, on the source side as at
+        /// load; it joins the tree only once an object is created in it.
+        /// </summary>
+        static TreeItem NewViewDatasTreeItem(TreeItem cubeTreeItem)
+        {
+            return new TreeItem(cubeTreeItem, "View Data", GroupType.Parent, ObjectType.ViewDatas, cubeTreeItem.SourceServer, true);
         }
 
         private void cxmnuDetails_Click(object sender, Telerik.Windows.RadRoutedEventArgs e)

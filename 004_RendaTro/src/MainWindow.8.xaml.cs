@@ -139,6 +139,24 @@ namespace RendaTro
 
         #endregion
 
+        #region Options
+
+        /// <summary>
+        /// Opens the options; a changed number of snapshots or migration packages to show reloads
+        /// the connection lists.
+        /// </summary>
+        private void btnOptions_Click(object sender, RoutedEventArgs e)
+        {
+            var optionsWindow = new OptionsWindow();
+            optionsWindow.Owner = this;
+            if (optionsWindow.ShowDialog() == true)
+            {
+                LoadConnectionLists(Settings.Default.NumSnapshotsToDisplay, Settings.Default.NumMigrationPackagesToDisplay);
+            }
+        }
+
+        #endregion
+
         #region Settings Files
 
         /// <summary>

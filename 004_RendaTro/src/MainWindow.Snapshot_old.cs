@@ -802,6 +802,8 @@ namespace RendaTro
 			try
 			{
 				mnuMigrate.Visibility = Visibility.Collapsed;
+				// The settings files are loaded and saved from the migrate dialog's buttons.
+				btnMigrate_Click(sender, e);
 			}
 			finally
 			{
@@ -814,6 +816,8 @@ namespace RendaTro
 			try
 			{
 				mnuSnapshot.Visibility = Visibility.Collapsed;
+				// The settings files are loaded and saved from the snapshot dialog's buttons.
+				DisplaySnapshotDialog(TreeListView.SelectedItem as TreeItem);
 			}
 			finally
 			{
@@ -826,6 +830,8 @@ namespace RendaTro
 			try
 			{
 				mnuMigrate.Visibility = Visibility.Collapsed;
+				// The settings files are loaded and saved from the migrate dialog's buttons.
+				btnMigrate_Click(sender, e);
 			}
 			finally
 			{
@@ -838,6 +844,8 @@ namespace RendaTro
 			try
 			{
 				mnuSnapshot.Visibility = Visibility.Collapsed;
+				// The settings files are loaded and saved from the snapshot dialog's buttons.
+				DisplaySnapshotDialog(TreeListView.SelectedItem as TreeItem);
 			}
 			finally
 			{

@@ -187,7 +187,7 @@ namespace RendaTro
             Properties.Settings.Default.ViewAction = "Ignore";
             Properties.Settings.Default.ViewDataAction = "Ignore";
             Properties.Settings.Default.RuleAction = "Ignore";
-            Properties.Settings.Default.AttributesAction = "ReplaceValue";
+            Properties.Settings.Default.AttributesAction = "OverwriteValues";
             Properties.Settings.Default.MembersAction = "Ignore";
             Properties.Settings.Default.SubsetAction = "Ignore";
             Properties.Settings.Default.DimensionAction = "Ignore";

@@ -34,8 +34,8 @@ namespace RendaTro
             InitializeComponent();
 
             // Only the connections whose names match the main window's source or destination
-            // connection are offered. Both of those must be non-null here, or this line throws.
-            ConnectionsComboBox.ItemsSource = _connections.Items.Where(x => x.Name == _mainWindow.SourceConnection.Name || x.Name == _mainWindow.DestinationConnection.Name);
+            // connection are offered; one not chosen offers none.
+            ConnectionsComboBox.ItemsSource = _connections.Items.Where(x => x.Name == _mainWindow.SourceConnection?.Name || x.Name == _mainWindow.DestinationConnection?.Name);
             if (_mainWindow.SnapshotProfile.SelectedConnection != null) ConnectionsComboBox.Text = _mainWindow.SnapshotProfile.SelectedConnection.Name;
         }
 

@@ -1630,6 +1630,8 @@ namespace RendaTro
             {
                 _tm1ApiNetManager.TM1DimensionCreate((compareDefn.ObjectDefn as CompareTM1DimensionDefn).Name, ref errorInfo, null);
                 UpdateStatus(compareDefn.TreeItem);
+                // The dimension comes with its same-named hierarchy, which is then not created again.
+                UpdateStatus(compareDefn.TreeItem?.FindChildTreeItemByName(compareDefn.TreeItem.Name));
             }
         }
 

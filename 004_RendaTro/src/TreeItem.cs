@@ -62,6 +62,16 @@ namespace RendaTro
             };
         }
 
+        /// <summary>
+        /// Reading a selections file runs no constructor, so each item gets its own ObjectData here
+        /// before its members are set.
+        /// </summary>
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            Reference = new ObjectData();
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         public ObjectData Reference { get; set; }

@@ -101,9 +101,9 @@ namespace RendaTro
         /// <summary>
         /// Readies a view definition to be run on tm1Server. drillToDetail widens the rows and
         /// columns to the leaf members under them, as data written to another server must be.
-        /// When the rows and columns hold more members than Options allow, the user is asked once
-        /// per run whether to go on (the two flags keep the answer; null means not asked yet), and
-        /// a refusal throws.
+        /// When the rows and columns hold more members than Options allow, the user is asked
+        /// whether to go on until they tick "Do not show again" (the two flags keep the answer;
+        /// null means not asked yet), and a refusal throws.
         /// </summary>
         public static void PrepareViewDefn(CompareTM1ViewDefn viewDefn, string name, TM1Server tm1Server, bool drillToDetail, ref bool? suppressLargeViewMessages, ref bool? processLargeView)
         {
@@ -123,8 +123,16 @@ namespace RendaTro
             string message = "View [" + name + "] has " + memberCount + " members, more than the limit set in Options of " + memberLimit + " members.";
             if (suppressLargeViewMessages != true)
             {
-                processLargeView = MessageBox.Show(message + Environment.NewLine + "Process it anyway? The answer holds for every large view in this run.", "Large View", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes;
-                suppressLargeViewMessages = true;
+                // The callers run on workers; the window belongs to the UI thread. "Do not show
+                // again" keeps the answer for the later large views of the run.
+                WarningWindow warningWindow = null;
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    warningWindow = new WarningWindow("Large View", message + Environment.NewLine + "Process it anyway?");
+                    warningWindow.ShowDialog();
+                });
+                processLargeView = !warningWindow.Cancel;
+                suppressLargeViewMessages = warningWindow.DoNotShowAgain;
             }
             if (processLargeView != true)
             {

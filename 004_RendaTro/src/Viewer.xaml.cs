@@ -22,6 +22,7 @@ namespace RendaTro
         List<Key> _nonModifyingKeys;
         DateTime _lastKeyPress;
         Differ _diff;
+        System.Threading.Timer _diffTimer;
         #endregion Fields
         #region Constructors
         public Viewer(string text1, string text2)
@@ -46,6 +47,9 @@ namespace RendaTro
               RightDiffGrid,
               RightBox
              );
+            // Redraws the differences once typing in either box pauses, until the window closes.
+            _diffTimer = new System.Threading.Timer(DiffTimerCallback, null, TimerPollFrequency, TimerPollFrequency);
+            Closed += (sender, e) => _diffTimer.Dispose();
         }
         #endregion Constructors
         #region Methods

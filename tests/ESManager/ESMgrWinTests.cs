@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ESManager;
@@ -16,6 +17,7 @@ namespace Backend.Tests.ESMgr
     public class ESMgrWinTests : IDisposable
     {
         private readonly RestServer _server;
+        private readonly List<ESMgrWin> _managers = new List<ESMgrWin>();
 
         public ESMgrWinTests()
         {
@@ -23,8 +25,13 @@ namespace Backend.Tests.ESMgr
             _server.Start();
         }
 
+        /// <summary>
+        /// Closes the sessions first: the manager's finalizer would close them over HTTP while the test domain
+        /// unloads, where Mono's web requests never finish.
+        /// </summary>
         public void Dispose()
         {
+            _managers.ForEach(x => x.Disconnect());
             _server.Stop();
         }
 
@@ -33,6 +40,7 @@ namespace Backend.Tests.ESMgr
             TM1Connection connection = new TM1Connection { ConnectionType = "TM1OData", ODATAUrl = _server.BaseUrl, UserName = "Admin", Password = password };
             ESMgrWin manager = new ESMgrWin(new ESConfig { TM1Connection = connection, LanguagePath = Path.GetTempPath() });
             manager.Login(connection);
+            _managers.Add(manager);
             return manager;
         }
 
@@ -95,7 +103,7 @@ namespace Backend.Tests.ESMgr
 
             Assert.True(manager.TM1ViewCreateByDefn(defn));
             Assert.Equal("Europe", manager.TM1ViewDefnGet("Sales", "Countries").RowDims.Single().Subset);
-            ESView view = manager.TM1ViewByDefn(defn);
+            ESView view = manager.TM1View("Sales", "Countries");
             Assert.Equal(new[] { "France", "Germany" }, view.RowSet.Rows.Select(x => x.RowDimensions[0].ID));
             Assert.Equal(20.0, Convert.ToDouble(view.RowSet.Rows[1].Columns[0].Value));
             manager.TM1ViewDelete("Sales", "Countries");

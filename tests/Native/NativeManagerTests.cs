@@ -23,9 +23,7 @@ namespace Backend.Tests.Native
         private static readonly string CertFile = Path.Combine(Folder, "ssl", "applixca.pem");
 
         /// <summary>
-        /// Writes the model file and names it to the stand-in before its first call. The test runner
-        /// shadow-copies TM1APINet.dll, so the library built beside the tests is put beside that copy,
-        /// where Mono looks for it.
+        /// Writes the model file and names it to the stand-in before its first call.
         /// </summary>
         static NativeManagerTests()
         {
@@ -50,10 +48,6 @@ namespace Backend.Tests.Native
             });
             Environment.SetEnvironmentVariable("TM1API_MODEL", model);
 
-            string built = Path.Combine(Path.GetDirectoryName(new Uri(typeof(NativeManagerTests).Assembly.CodeBase).LocalPath), "libtm1api.so");
-            string loaded = Path.Combine(Path.GetDirectoryName(typeof(TM1APINetManager).Assembly.Location), "libtm1api.so");
-            if (!File.Exists(loaded))
-                File.Copy(built, loaded);
         }
 
         /// <summary>

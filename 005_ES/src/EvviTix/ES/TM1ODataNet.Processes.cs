@@ -52,7 +52,8 @@ namespace EvviTix.ES
                 Parameters = process["Parameters"].Select(p => new ESProcessParameter
                 {
                     Name = (string)p["Name"],
-                    Default = ((JValue)p["Value"])?.Value,
+                    // A numeric default is read as a double, whether the server writes 1 or 1.0.
+                    Default = (string)p["Type"] == "Numeric" ? (double?)p["Value"] : ((JValue)p["Value"])?.Value,
                     Type = (string)p["Type"] == "Numeric" ? ESProcessParameterType.ESPPT_NUMERIC : ESProcessParameterType.ESProcessParameterString
                 }).ToList()
             };

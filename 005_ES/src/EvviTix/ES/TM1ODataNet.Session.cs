@@ -56,7 +56,8 @@ namespace EvviTix.ES
         {
             try
             {
-                if (_connection != null && _cookies.Count > 0)
+                // While the program unloads (a finalizer's call) no request is sent: it would not finish.
+                if (_connection != null && _cookies.Count > 0 && !AppDomain.CurrentDomain.IsFinalizingForUnload())
                     Post("ActiveSession/tm1.Close", null);
             }
             catch (Exception ex)

@@ -244,6 +244,9 @@ namespace EvviTix.ES
         /// </summary>
         public ESView GetView(ESViewDefn viewDefn, Action<ESBase> onObjectCreated)
         {
+            // A definition that only names a stored view is filled in from that view.
+            if (viewDefn.RowDims.Count == 0 && viewDefn.ColumnDims.Count == 0 && string.IsNullOrEmpty(viewDefn.MDX))
+                viewDefn = GetViewDefn(viewDefn.CubeName, viewDefn.ViewName, 0, false) ?? throw new ODataException(404, "View '" + viewDefn.ViewName + "' not found in cube '" + viewDefn.CubeName + "'");
             Cellset cellset = ExecuteCellset(ViewMdx(viewDefn, viewDefn.SuppressZerosOnRows, viewDefn.SuppressZerosOnColumns, false));
             DeleteCellset(cellset.ID);
             ESView view = new ESView { CubeName = viewDefn.CubeName, ViewName = viewDefn.ViewName, SandboxName = viewDefn.SandboxName };
