@@ -220,16 +220,7 @@ namespace EvviTix.ES
         private byte[] DocumentContent(string method, string folder, string id, byte[] content)
         {
             string path = folder + "/Contents" + Key(id) + (folder.StartsWith("Contents('Blobs')", StringComparison.OrdinalIgnoreCase) ? "/Content" : "/Document/Content");
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(_connection.ODATAUrl.TrimEnd('/') + "/" + path);
-            request.Method = method;
-            request.CookieContainer = _cookies;
-            string authorization = Authorization();
-            if (authorization == null)
-                request.UseDefaultCredentials = true;
-            else
-                request.Headers["Authorization"] = authorization;
-            if (!string.IsNullOrEmpty(_proxy))
-                request.Proxy = new WebProxy(_proxy);
+            HttpWebRequest request = CreateRequest(method, _connection.ODATAUrl.TrimEnd('/') + "/" + path);
             try
             {
                 if (content != null)

@@ -164,6 +164,24 @@ namespace EvviTix.ES
         internal JToken Delete(string path) => Send("DELETE", path, null);
 
         /// <summary>
+        /// A request to the url with the session cookie, the sign-in header and the proxy.
+        /// </summary>
+        private HttpWebRequest CreateRequest(string method, string url)
+        {
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+            request.Method = method;
+            request.CookieContainer = _cookies;
+            string authorization = Authorization();
+            if (authorization == null)
+                request.UseDefaultCredentials = true;
+            else
+                request.Headers["Authorization"] = authorization;
+            if (!string.IsNullOrEmpty(_proxy))
+                request.Proxy = new WebProxy(_proxy);
+            return request;
+        }
+
+        /// <summary>
         /// Sends one request to ODATAUrl + path and returns the JSON answer (a JValue for a plain-text answer,
         /// null for none). A refused request throws ODataException with the server's status and message.
         /// </summary>
@@ -173,17 +191,8 @@ namespace EvviTix.ES
                 throw new InvalidOperationException("No TM1 REST connection has been set");
             string url = _connection.ODATAUrl.TrimEnd('/') + "/" + path;
             WriteLog(LogLevel.Trace, AppSection.ServerRequests, method + " " + url, "", 0, "TM1ODataNet.cs", "Send");
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-            request.Method = method;
+            HttpWebRequest request = CreateRequest(method, url);
             request.Accept = "application/json";
-            request.CookieContainer = _cookies;
-            string authorization = Authorization();
-            if (authorization == null)
-                request.UseDefaultCredentials = true;
-            else
-                request.Headers["Authorization"] = authorization;
-            if (!string.IsNullOrEmpty(_proxy))
-                request.Proxy = new WebProxy(_proxy);
             _current = request;
             try
             {
