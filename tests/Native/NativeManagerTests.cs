@@ -53,7 +53,7 @@ namespace Backend.Tests.Native
         /// <summary>
         /// Config, language, logger and cache, then Initialize, in the callers' order.
         /// </summary>
-        private static Manager Create()
+        private static OpenManager Create()
         {
             TM1Connection connection = new TM1Connection { ConnectionType = "TM1API", AdminHost = "localhost", TM1Server = "SData", CertFile = CertFile, CertID = "tm1adminserver" };
             ConfigNet config = new ConfigNet(new ESConfig { TM1Connection = connection, LanguagePath = AppDomain.CurrentDomain.BaseDirectory });
@@ -62,14 +62,14 @@ namespace Backend.Tests.Native
             logger.Initialize(config);
             DataCacheNet cache = new DataCacheNet(language, logger);
             cache.Initialize(config, "Default");
-            Manager manager = new Manager(language, logger);
+            OpenManager manager = new OpenManager(language, logger);
             manager.Initialize(config, cache, "Default");
             return manager;
         }
 
-        private static Manager Connect(string password = "apple")
+        private static OpenManager Connect(string password = "apple")
         {
-            Manager manager = Create();
+            OpenManager manager = Create();
             manager.TM1SystemServerConnectWithCAMNamespace("LDAP", "SData", "admin", password, "localhost", CertFile, "tm1adminserver");
             return manager;
         }
@@ -98,7 +98,7 @@ namespace Backend.Tests.Native
         /// <summary>
         /// Makes a dimension with the given elements and registers it.
         /// </summary>
-        private static IntPtr NewDimension(Manager manager, IntPtr pool, string name, params string[] elements)
+        private static IntPtr NewDimension(OpenManager manager, IntPtr pool, string name, params string[] elements)
         {
             IntPtr dimension = manager.DimensionCreateEmpty(pool);
             foreach (string element in elements)
@@ -106,39 +106,10 @@ namespace Backend.Tests.Native
             return manager.TM1ObjectRegister(pool, Server(manager), dimension, name);
         }
 
-        /// <summary>
-        /// Opens the protected calls, as the desktop program's TM1APINetManagerEx does.
-        /// </summary>
-        private class Manager : TM1APINetManager
-        {
-            public Manager(LanguageNet language, LoggerNet logger)
-                : base(language, logger)
-            {
-            }
-
-            public void ChoreCreate(ESChoreDefn defn)
-            {
-                Error error = null;
-                TM1ChoreCreateByDefn(defn.Name, defn, ref error);
-            }
-
-            public void ChoreDelete(string name) => TM1ChoreDelete(name);
-
-            public List<string> ProcessChores(string name)
-            {
-                Error error = null;
-                return TM1ProcessChores(name, ref error);
-            }
-
-            public IntPtr DimensionCreateEmpty(IntPtr pool) => TM1DimensionCreateEmpty(pool);
-
-            public IntPtr ElementInsert(IntPtr pool, IntPtr dimension, IntPtr before, IntPtr name, IntPtr type) => TM1DimensionElementInsert(pool, dimension, before, name, type);
-        }
-
         [Fact]
         public void SetUpAsksTheLibraryForItsVersion()
         {
-            Manager manager = Create();
+            OpenManager manager = Create();
 
             Assert.False(manager.Use_OData);
             Assert.Equal(11, manager.API_Major_Version);
@@ -154,7 +125,7 @@ namespace Backend.Tests.Native
         [Fact]
         public void LogsInWithCamPassport()
         {
-            Manager manager = Create();
+            OpenManager manager = Create();
 
             manager.TM1SystemServerConnectWithCAMPassport("P-123", "SData", "localhost", CertFile, "tm1adminserver");
 
@@ -173,7 +144,7 @@ namespace Backend.Tests.Native
         [Fact]
         public void ListsChoresWithoutControlObjects()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
 
             Assert.DoesNotContain(manager.TM1ServerChores(false).Items, x => x.Name == "}Internal");
             Assert.Contains(manager.TM1ServerChores(true).Items, x => x.Name == "}Internal");
@@ -189,7 +160,7 @@ namespace Backend.Tests.Native
         [Fact]
         public void ExecutesChores()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
 
             manager.TM1ChoreExecute("Nightly");
             manager.TM1ChoreExecuteBackground("ops@localhost", "Nightly");
@@ -206,7 +177,7 @@ namespace Backend.Tests.Native
         [Fact]
         public void CreatesAndDeletesAChore()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
             ESChoreProcess step = new ESChoreProcess { Name = "Load" };
             step.Parameters.Add(new ESChoreProcessParam { Order = 1, Type = ChoreParamType.Numeric, Value = "5" });
             step.Parameters.Add(new ESChoreProcessParam { Order = 2, Type = ChoreParamType.String, Value = "EU" });
@@ -228,7 +199,7 @@ namespace Backend.Tests.Native
         [Fact]
         public void ListsTheChoresOfAProcessAndDeletesProcesses()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
 
             Assert.Equal(new List<string> { "Nightly" }, manager.ProcessChores("Clean"));
             manager.TM1ProcessDelete("Unused");
@@ -239,7 +210,7 @@ namespace Backend.Tests.Native
         [Fact]
         public void CreatesActivatesMergesCommitsAndDeletesSandboxes()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
 
             manager.TM1SandboxCreate("Plan", null);
             manager.TM1SandboxCreate("Plan 2", "Plan");
@@ -258,7 +229,7 @@ namespace Backend.Tests.Native
         [Fact]
         public void CreatesReadsWritesAndDeletesBlobs()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
             string file = Path.Combine(Folder, "out", "notes.txt");
 
             Assert.NotEqual(IntPtr.Zero, manager.TM1BlobCreate("Fresh.txt"));
@@ -273,7 +244,7 @@ namespace Backend.Tests.Native
         [Fact]
         public void ReadsAndDeletesApplicationEntries()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
             ESApplication reports = manager.TM1ApplicationEntries().Single(x => x.Name == "Reports");
 
             Assert.Equal(new[] { "Q1", "Budget", "Site" }, reports.Children.Select(x => x.Name));
@@ -287,7 +258,7 @@ namespace Backend.Tests.Native
         [Fact]
         public void CreatesChecksAndUpdatesADimension()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
             IntPtr pool = manager.TM1ValPoolCreate();
             IntPtr empty = manager.DimensionCreateEmpty(pool);
 
@@ -304,7 +275,7 @@ namespace Backend.Tests.Native
         [Fact]
         public void InsertsSetsAndDeletesObjectAttributes()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
             IntPtr pool = manager.TM1ValPoolCreate();
             IntPtr dimension = NewDimension(manager, pool, "Colour", "Red", "Blue");
             IntPtr red = manager.TM1ObjectListHandleByNameGet(pool, dimension, Handle(manager, "TM1DimensionElements"), "Red");
@@ -321,7 +292,7 @@ namespace Backend.Tests.Native
         [Fact]
         public void WorksWithRawHandles()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
             IntPtr pool = manager.TM1ValPoolCreate();
             IntPtr chores = Handle(manager, "TM1ServerChores");
             IntPtr nightly = manager.TM1ObjectListHandleByNameGet(pool, Server(manager), chores, "nightly");

@@ -20,7 +20,7 @@ namespace Backend.Tests.Manager
     public class TM1APINetManagerTests : IDisposable
     {
         private readonly RestServer _server;
-        private readonly List<Manager> _managers = new List<Manager>();
+        private readonly List<OpenManager> _managers = new List<OpenManager>();
 
         public TM1APINetManagerTests()
         {
@@ -45,7 +45,7 @@ namespace Backend.Tests.Manager
         /// <summary>
         /// Config, language, logger and cache, then Initialize and ConnectBasic, in the callers' order.
         /// </summary>
-        private Manager Connect(TM1Connection connection)
+        private OpenManager Connect(TM1Connection connection)
         {
             ConfigNet config = new ConfigNet(new ESConfig { TM1Connection = connection, LanguagePath = AppDomain.CurrentDomain.BaseDirectory });
             LanguageNet language = new LanguageNet(config.GetESConfig().LanguagePath, "Language", "en");
@@ -53,63 +53,22 @@ namespace Backend.Tests.Manager
             logger.Initialize(config);
             DataCacheNet cache = new DataCacheNet(language, logger);
             cache.Initialize(config, "Default");
-            Manager manager = new Manager(language, logger);
+            OpenManager manager = new OpenManager(language, logger);
             manager.Initialize(config, cache, "Default");
             manager.ConnectBasic(connection);
             _managers.Add(manager);
             return manager;
         }
 
-        private Manager Connect()
+        private OpenManager Connect()
         {
             return Connect(Connection());
-        }
-
-        /// <summary>
-        /// Opens the protected calls, as the desktop program's TM1APINetManagerEx does.
-        /// </summary>
-        private class Manager : TM1APINetManager
-        {
-            public Manager(LanguageNet language, LoggerNet logger)
-                : base(language, logger)
-            {
-            }
-
-            public void CubeCreate(string name, params string[] dimensions) => TM1CubeCreate(name, dimensions);
-
-            public void CubeDelete(string name) => TM1CubeDelete(name);
-
-            public void RuleCreate(string cube, string rule) => TM1RuleCreate(cube, rule);
-
-            public void DimensionCreate(string name) => TM1DimensionCreate(name);
-
-            public void DimensionDelete(string name) => TM1DimensionDelete(name);
-
-            public void SubsetDelete(string dimension, string subset) => TM1SubsetDelete(dimension, dimension, subset);
-
-            public void ChoreCreate(ESChoreDefn defn)
-            {
-                Error error = null;
-                TM1ChoreCreateByDefn(defn.Name, defn, ref error);
-            }
-
-            public void ChoreDelete(string name) => TM1ChoreDelete(name);
-
-            public List<string> ProcessChores(string name)
-            {
-                Error error = null;
-                return TM1ProcessChores(name, ref error);
-            }
-
-            public void FolderAdd(string path) => TM1FolderAdd(path);
-
-            public void ApplicationCreate(ESApplicationDefn defn) => TM1ApplicationCreate(defn);
         }
 
         [Fact]
         public void SetUpReadsTheServersVersionAndCamUri()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
 
             Assert.True(manager.Use_OData);
             Assert.Equal(11, manager.API_Major_Version);
@@ -120,7 +79,7 @@ namespace Backend.Tests.Manager
         [Fact]
         public void LogsInAndKnowsTheCurrentUser()
         {
-            Manager manager = Connect(Connection("Ann", "pear"));
+            OpenManager manager = Connect(Connection("Ann", "pear"));
 
             Assert.True(manager.IsConnected());
             Assert.Equal("Ann", manager.TM1ConnectionUsernameGet());
@@ -133,7 +92,7 @@ namespace Backend.Tests.Manager
         [Fact]
         public void ListsCreatesAndDeletesCubesAndReadsRules()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
 
             manager.CubeCreate("Budget", "Region", "Month");
             manager.RuleCreate("Budget", "SKIPCHECK;");
@@ -148,7 +107,7 @@ namespace Backend.Tests.Manager
         [Fact]
         public void ListsCreatesAndDeletesDimensions()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
 
             manager.DimensionCreate("Product");
             manager.TM1DimensionElementInsert("Product", "Product", "", "All", "All", "Consolidated", 1);
@@ -164,7 +123,7 @@ namespace Backend.Tests.Manager
         [Fact]
         public void SetsAndReadsAttributes()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
 
             manager.TM1AttributeValueSet("CHF", "Region", "Region", "France", "Currency");
 
@@ -175,7 +134,7 @@ namespace Backend.Tests.Manager
         [Fact]
         public void QueriesMembers()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
 
             Assert.Equal(new[] { "France", "Germany", "USA", "Canada" }, manager.TM1DimensionMembersByLevel("Region", "Region", 0, "None", null, null, null, null, null).Members.Select(x => x.ID));
             Assert.Equal(new[] { "USA", "Canada" }, manager.TM1MemberChildren("Region", "Region", "Americas", "None", null, null, null, null, null).Members.Select(x => x.ID));
@@ -185,7 +144,7 @@ namespace Backend.Tests.Manager
         [Fact]
         public void ListsProcessesReadsCreatesExecutesAndDeletesThem()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
             ESProcessDefn defn = manager.TM1ProcessDefnGet("Load Sales");
 
             Assert.Equal(new[] { "pYear", "pFactor" }, defn.Parameters.Select(x => x.Name));
@@ -210,7 +169,7 @@ namespace Backend.Tests.Manager
         [Fact]
         public void ListsReadsCreatesAndDeletesChores()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
             ESChoreDefn nightly = manager.TM1ChoreDefnGet("Nightly");
 
             Assert.Equal(new[] { "Nightly" }, manager.TM1ServerChores(false).Items.Select(x => x.Name));
@@ -235,7 +194,7 @@ namespace Backend.Tests.Manager
         [Fact]
         public void BrowsesAddsAndDeletesApplications()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
 
             manager.FolderAdd("Finance/Plans");
             manager.TM1ApplicationURLAdd("http://127.0.0.1/plans", "Plans site", "Finance/Plans");
@@ -257,7 +216,7 @@ namespace Backend.Tests.Manager
         [Fact]
         public void ReadsViews()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
             ESView view = manager.TM1View("Sales", "Europe Q1");
 
             Assert.Equal(new[] { "Europe Q1", "Units by Region" }, manager.TM1CubeViews("Sales").Items.Select(x => x.Name));
@@ -269,7 +228,7 @@ namespace Backend.Tests.Manager
         [Fact]
         public void WritesZeroesOutCreatesAndDeletesViews()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
             ESViewDefn defn = manager.TM1ViewDefnGet("Sales", "Europe Q1");
             ESView view = manager.TM1View("Sales", "Europe Q1");
             Error error = null;
@@ -289,7 +248,7 @@ namespace Backend.Tests.Manager
         [Fact]
         public void ListsReadsCreatesAndDeletesSubsets()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
 
             manager.TM1SubsetCreateByDefn(new ESSubsetDefn { DimName = "Region", HierarchyName = "Region", Name = "Americas", MDX = "{[Region].[Americas].Children}" });
 
@@ -308,7 +267,7 @@ namespace Backend.Tests.Manager
             gone.Stop();
             TM1Connection connection = Connection();
             connection.ODATAUrl = gone.BaseUrl;
-            Manager manager = Connect(connection);
+            OpenManager manager = Connect(connection);
 
             Assert.Equal(-1, manager.API_Major_Version);
             Assert.False(manager.IsConnected());
@@ -319,7 +278,7 @@ namespace Backend.Tests.Manager
         [Fact]
         public void FailsOnAnUnknownObject()
         {
-            Manager manager = Connect();
+            OpenManager manager = Connect();
 
             Assert.Equal(404, Assert.Throws<ODataException>(() => manager.TM1ProcessDefnGet("Missing")).Status);
             Assert.Equal(404, Assert.Throws<ODataException>(() => manager.TM1ChoreDefnGet("Missing")).Status);
