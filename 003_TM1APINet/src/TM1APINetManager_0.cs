@@ -1352,6 +1352,9 @@ namespace TM1APINet
 
         public bool IsConnected(bool throwOnFailure)
         {
+            // The native path reports its own server session: a handle that is not an error value.
+            if (!_use_OData)
+                return hServer != IntPtr.Zero && !TM1IsError(hServer);
             return _oDataNet.IsConnected(throwOnFailure);
         }
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using ESManager;
 using ESObjects;
 using EvviTix.ES.Managed;
 using RenneNia;
@@ -74,6 +75,19 @@ namespace Backend.Tests.Native
             return manager;
         }
 
+        private static TM1Connection CamConnection(string password)
+        {
+            return new TM1Connection { ConnectionType = "TM1API", AuthType = "CAMNamespace", CamNamespace = "LDAP", AdminHost = "localhost", TM1Server = "SData", UserName = "admin", Password = password, CertFile = CertFile, CertID = "tm1adminserver" };
+        }
+
+        /// <summary>
+        /// ESMgrWin set up for the native library, as its callers build it.
+        /// </summary>
+        private static ESMgrWin NewESMgrWin()
+        {
+            return new ESMgrWin(new ESConfig { TM1Connection = CamConnection(""), LanguagePath = AppDomain.CurrentDomain.BaseDirectory });
+        }
+
         /// <summary>
         /// Calls a private member of the manager, for the property ids and values that the raw handle
         /// calls take.
@@ -131,6 +145,13 @@ namespace Backend.Tests.Native
 
             Assert.Equal("/data/sdata", manager.TM1SystemDirectoryPathGet());
             Assert.Contains("is not valid", Assert.ThrowsAny<Exception>(() => Create().TM1SystemServerConnectWithCAMPassport("P-999", "SData", "localhost", CertFile, "tm1adminserver")).Message);
+        }
+
+        [Fact]
+        public void ESMgrWinLoginReportsTheNativeLogin()
+        {
+            Assert.True(NewESMgrWin().Login(CamConnection("apple")));
+            Assert.False(NewESMgrWin().Login(CamConnection("pear")));
         }
 
         [Fact]
