@@ -1127,6 +1127,7 @@ namespace TM1APINet
             }
             catch (Exception ex)
             {
+                hServer = IntPtr.Zero;
                 throw new Exception("Unable to connect to the server using CAM namespace [" + connection.CamNamespace + "]. [" + ex.Message + "]", ex.InnerException);
             }
             finally
@@ -1206,6 +1207,7 @@ namespace TM1APINet
             }
             catch (Exception ex)
             {
+                hServer = IntPtr.Zero;
                 throw new Exception("Unable to connect to the server using CAM passport. [" + ex.Message + "]", ex.InnerException);
             }
             finally

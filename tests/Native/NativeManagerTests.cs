@@ -141,10 +141,10 @@ namespace Backend.Tests.Native
         {
             OpenManager manager = Create();
 
+            Assert.Contains("is not valid", Assert.ThrowsAny<Exception>(() => manager.TM1SystemServerConnectWithCAMPassport("P-999", "SData", "localhost", CertFile, "tm1adminserver")).Message);
             manager.TM1SystemServerConnectWithCAMPassport("P-123", "SData", "localhost", CertFile, "tm1adminserver");
 
             Assert.Equal("/data/sdata", manager.TM1SystemDirectoryPathGet());
-            Assert.Contains("is not valid", Assert.ThrowsAny<Exception>(() => Create().TM1SystemServerConnectWithCAMPassport("P-999", "SData", "localhost", CertFile, "tm1adminserver")).Message);
         }
 
         [Fact]
@@ -152,6 +152,15 @@ namespace Backend.Tests.Native
         {
             Assert.True(NewESMgrWin().Login(CamConnection("apple")));
             Assert.False(NewESMgrWin().Login(CamConnection("pear")));
+        }
+
+        [Fact]
+        public void ESMgrWinLogsInAfterAWrongPassword()
+        {
+            ESMgrWin manager = NewESMgrWin();
+
+            Assert.False(manager.Login(CamConnection("pear")));
+            Assert.True(manager.Login(CamConnection("apple")));
         }
 
         [Fact]
