@@ -749,6 +749,23 @@ int TM1BlobGet(H pool, H h, int at, int n, char *buf)
     return n;
 }
 
+/* Writes n bytes at offset at; a blob too short grows, any gap before at filled with zeros. */
+int TM1BlobPut(H pool, H h, int at, int n, const char *buf)
+{
+    Obj *b = typed(h, T_BLOB);
+    (void)pool;
+    if (!b || at < 0 || n <= 0) return 0;
+    if ((size_t)(at + n) > b->len)
+    {
+        char *s = calloc(at + n + 1, 1);
+        memcpy(s, b->s, b->len);
+        b->s = s;
+        b->len = at + n;
+    }
+    memcpy(b->s + at, buf, n);
+    return n;
+}
+
 /* ---- sandboxes ---- */
 
 static Obj *sandbox(H h)

@@ -272,6 +272,19 @@ namespace Backend.Tests.Native
         }
 
         [Fact]
+        public void WritesABlobThroughItsHandle()
+        {
+            OpenManager manager = Connect();
+            IntPtr pool = manager.TM1ValPoolCreate();
+            IntPtr blob = TM1APINetManager.TM1BlobOpen(pool, manager.TM1BlobCreate("Put.txt"));
+
+            Assert.Equal(5, TM1APINetManager.TM1BlobPut(pool, blob, 0, 5, Encoding.UTF8.GetBytes("hello")));
+            TM1APINetManager.TM1BlobPut(pool, blob, 5, 6, " world");
+            TM1APINetManager.TM1BlobClose(pool, blob);
+            Assert.Equal("hello world", Encoding.UTF8.GetString(manager.TM1BlobContentGet("Put.txt")));
+        }
+
+        [Fact]
         public void ReadsAndDeletesApplicationEntries()
         {
             OpenManager manager = Connect();
