@@ -39,7 +39,7 @@ typedef struct { int type, pool, dead, n, max; int64_t i; double r; char *s; int
 static Val **V;
 static int nv = 1, sys, konst_ids[KONST_MAX], version = 1108;
 static Obj *root, *base, **L;
-static int nl;
+static int nl, modelled;
 
 /* Grows an array whose capacity is the next power of two above its count. */
 static void *grow(void *a, int n, size_t size)
@@ -371,6 +371,7 @@ static void load(const char *path)
             }
         }
     }
+    modelled = f != NULL;
     if (f) fclose(f);
 }
 
@@ -447,7 +448,8 @@ void TM1SystemAdminHostSetUTF8(H user, const char *host)
 void TM1SystemSetAdminSSLCertAuthority(H user, const char *file) { (void)user; (void)file; }
 void TM1SystemSetAdminSSLCertID(H user, const char *id) { (void)user; (void)id; }
 
-/* Logs in; an unknown server is made here, with these credentials as its first user. */
+/* Logs in; a server the model file does not list is refused, and without a model file it is made
+ * here, with these credentials as its first user. */
 static H login(H pool, H hName, H hArgs, int passport)
 {
     Val *u = owner(pool), *a = val(hArgs);
@@ -457,7 +459,7 @@ static H login(H pool, H hName, H hArgs, int passport)
     if (!u || !name || !arg[0] || (!passport && (!arg[1] || !arg[2])))
         return err(pool, ERR_ARGUMENT, "Invalid login arguments");
     Obj *s = kid(root, T_SERVER, name), *who;
-    if (s && *s->s2 && strcasecmp(s->s2, u->obj->s))
+    if ((s && *s->s2 && strcasecmp(s->s2, u->obj->s)) || (!s && modelled))
         return err(pool, ERR_NOT_FOUND, "Server %s is not known to admin host %s", name, u->obj->s);
     if (!s)
     {

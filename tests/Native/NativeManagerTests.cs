@@ -172,6 +172,14 @@ namespace Backend.Tests.Native
         }
 
         [Fact]
+        public void RefusesAServerNotInTheModel()
+        {
+            Exception ex = Assert.ThrowsAny<Exception>(() => Create().TM1SystemServerConnectWithCAMNamespace("LDAP", "Nowhere", "admin", "apple", "localhost", CertFile, "tm1adminserver"));
+
+            Assert.Contains("Server Nowhere is not known", ex.Message);
+        }
+
+        [Fact]
         public void ListsChoresWithoutControlObjects()
         {
             OpenManager manager = Connect();
