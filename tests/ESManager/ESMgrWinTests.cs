@@ -55,6 +55,16 @@ namespace Backend.Tests.ESMgr
         }
 
         [Fact]
+        public void LogsOut()
+        {
+            ESMgrWin manager = LogIn();
+
+            manager.Disconnect();
+            Assert.False(manager.IsConnected());
+            Assert.Null(manager.TM1Cubes(false));
+        }
+
+        [Fact]
         public void ListsCubesViewsDimensionsAndSubsets()
         {
             ESMgrWin manager = LogIn();

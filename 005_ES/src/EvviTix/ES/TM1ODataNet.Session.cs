@@ -50,7 +50,8 @@ namespace EvviTix.ES
         }
 
         /// <summary>
-        /// Closes the server session, if any, and forgets its cookie.
+        /// Closes the server session, if any, and forgets its cookie and the connection, so that calls fail as
+        /// not connected until the next log in.
         /// </summary>
         public void Disconnect()
         {
@@ -65,6 +66,7 @@ namespace EvviTix.ES
                 WriteLog(LogLevel.Warning, AppSection.Connections, "Closing the session failed", ex.Message, 0, "TM1ODataNet.Session.cs", "Disconnect");
             }
             _cookies = new System.Net.CookieContainer();
+            _connection = null;
         }
 
         public User ActiveUser()
