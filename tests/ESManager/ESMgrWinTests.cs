@@ -55,6 +55,15 @@ namespace Backend.Tests.ESMgr
         }
 
         [Fact]
+        public void LogsInByAdminHostAndServerNameToTheConfiguredServer()
+        {
+            ESMgrWin manager = LogIn("wrong");
+
+            Assert.True(manager.Login("127.0.0.1", "Sales", "Admin", "apple", null, null));
+            Assert.Equal(2, manager.TM1Cubes(false).Items.Count);
+        }
+
+        [Fact]
         public void LogsOut()
         {
             ESMgrWin manager = LogIn();

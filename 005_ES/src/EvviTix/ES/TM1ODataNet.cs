@@ -65,10 +65,13 @@ namespace EvviTix.ES
         }
 
         /// <summary>
-        /// Uses this connection from now on; the session of the one before is dropped.
+        /// Uses this connection from now on; the session of the one before is dropped. A connection without a
+        /// REST root URL (one given by admin host and server name) gets the configured connection's.
         /// </summary>
         public void SetConnection(TM1Connection connection)
         {
+            if (connection != null && string.IsNullOrEmpty(connection.ODATAUrl))
+                connection.ODATAUrl = _config?.GetESConfig()?.TM1Connection?.ODATAUrl;
             _connection = connection;
             _cookies = new CookieContainer();
             if (!string.IsNullOrEmpty(connection?.Proxy))
