@@ -992,7 +992,7 @@ namespace TM1APINet
 
         public RenneNia.Error TM1ProcessExecute(string sProcessName, List<ESProcessParameter> ParamList, RenneNia.EmailInfo emailInfo)
         {
-            _oDataNet.TM1ExecuteProcessByName(sProcessName);
+            _oDataNet.TM1ExecuteProcessByName(sProcessName, ParamList);
             return null;
         }
 

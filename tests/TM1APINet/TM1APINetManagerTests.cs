@@ -167,6 +167,17 @@ namespace Backend.Tests.Manager
         }
 
         [Fact]
+        public void ExecutesAProcessWithTheGivenParameters()
+        {
+            OpenManager manager = Connect();
+
+            manager.TM1ProcessExecute("Load Sales", new List<Parameter> { new Parameter { ParamName = "pFactor", ParamValue = "2", ParamType = "Numeric" } });
+
+            Assert.Equal("2024", (string)_server.Model.Executions.Single().Parameters["pYear"]);
+            Assert.Equal(2.0, (double)_server.Model.Executions.Single().Parameters["pFactor"]);
+        }
+
+        [Fact]
         public void ListsReadsCreatesAndDeletesChores()
         {
             OpenManager manager = Connect();

@@ -149,12 +149,16 @@ namespace EvviTix.ES
         }
 
         /// <summary>
-        /// Runs a process with its default parameters and waits for it; a run that does not complete
-        /// successfully throws with the server's status.
+        /// Runs a process with the given parameter values (its defaults for the others) and waits for it; a run
+        /// that does not complete successfully throws with the server's status.
         /// </summary>
-        public void TM1ExecuteProcessByName(string processName)
+        public void TM1ExecuteProcessByName(string processName, List<ESProcessParameter> parameters)
         {
-            JToken result = Post("Processes" + Key(processName) + "/tm1.ExecuteWithReturn", new JObject { ["Parameters"] = new JArray() });
+            JToken result = Post("Processes" + Key(processName) + "/tm1.ExecuteWithReturn", new JObject { ["Parameters"] = new JArray(parameters.Select(p => new JObject
+            {
+                ["Name"] = p.Name,
+                ["Value"] = p.Type == ESProcessParameterType.ESPPT_NUMERIC ? (JToken)Convert.ToDouble(p.Default ?? 0, CultureInfo.InvariantCulture) : Convert.ToString(p.Default, CultureInfo.InvariantCulture)
+            })) });
             string status = (string)result?["ProcessExecuteStatusCode"];
             if (status != null && status != "CompletedSuccessfully")
                 throw new Exception("Process '" + processName + "' ended with status " + status);
