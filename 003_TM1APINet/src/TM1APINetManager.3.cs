@@ -27,12 +27,10 @@ namespace TM1APINet
             // path.
             if (_use_OData)
             {
-                // The definition is cast to TM1ChoreDefn for the Active flag, so callers on this
-                // path must pass that subtype or the cast throws.
                 _oDataNet.TM1ChoreCreateByDefn(choreDefn);
 
                 // Chore must be activated manually.
-                if (((TM1ChoreDefn)choreDefn).Active)
+                if (choreDefn.Active)
                     _oDataNet.TM1ChoreActivate(choreName);
             }
             else

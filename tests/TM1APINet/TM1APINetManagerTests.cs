@@ -203,6 +203,16 @@ namespace Backend.Tests.Manager
         }
 
         [Fact]
+        public void CreatesAndActivatesAChoreFromAPlainDefinition()
+        {
+            OpenManager manager = Connect();
+
+            manager.ChoreCreate(new ESChoreDefn { Name = "Copy", Active = true, Days = 1 });
+
+            Assert.True(manager.TM1ChoreDefnGet("Copy").Active);
+        }
+
+        [Fact]
         public void BrowsesAddsAndDeletesApplications()
         {
             OpenManager manager = Connect();
