@@ -572,6 +572,7 @@ namespace TM1APINet
       {
         ESObjects.ESApplicationDefn blobObj = new ESObjects.ESApplicationDefn();
         blobObj.ID = Name;
+        blobObj.ApplicationTypeEnum = ESObjects.ESApplicationType.Blobs;
         _oDataNet.TM1AplicationDelete(blobObj);
       }
       else
@@ -630,7 +631,7 @@ namespace TM1APINet
       {
         ESObjects.ESApplicationDefn blobObj = _oDataNet.TM1ApplicationDefnGet(blobName, "Blobs", true);
         if (string.IsNullOrEmpty(blobObj.Data) == false)
-          return Encoding.Default.GetBytes(blobObj.Data);
+          return Convert.FromBase64String(blobObj.Data);
         return null;
       }
       else

@@ -235,6 +235,19 @@ namespace Backend.Tests.Manager
         }
 
         [Fact]
+        public void ReadsAndDeletesABlobInTheBlobStore()
+        {
+            OpenManager manager = Connect();
+
+            manager.ApplicationCreate(new ESApplicationDefn { Name = "Finance", ApplicationTypeEnum = ESApplicationType.Blobs, Data = Convert.ToBase64String(Encoding.UTF8.GetBytes("plan")) });
+
+            Assert.Equal("plan", Encoding.UTF8.GetString(manager.TM1BlobContentGet("Finance")));
+            manager.TM1BlobDelete("Finance");
+            Assert.Null(manager.TM1BlobContentGet("Finance"));
+            Assert.Equal("Finance", manager.TM1ApplicationEntries().Single().Name);
+        }
+
+        [Fact]
         public void ReadsViews()
         {
             OpenManager manager = Connect();
