@@ -280,6 +280,25 @@ namespace Backend.Tests.Manager
         }
 
         [Fact]
+        public void ZeroesOutEveryMemberOfAnUnnamedTitleSubset()
+        {
+            OpenManager manager = Connect();
+            Error error = null;
+
+            manager.TM1ViewCreateByDefn(new ESViewDefn
+            {
+                CubeName = "Sales",
+                ViewName = "Jan",
+                TitleDims = { new ESTitleDefn { Name = "Region", Members = { "France", "Germany" } } },
+                RowDims = { new ESRowDefn { Name = "Measure", Members = { "Units" } } },
+                ColumnDims = { new ESColumnDefn { Name = "Month", Members = { "Jan" } } }
+            }, ref error);
+            manager.TM1ViewZeroOut("Sales", "Jan", ref error);
+
+            Assert.DoesNotContain(_server.Model.GetCube("Sales").Cells.Keys, x => x.EndsWith("|Jan|Units"));
+        }
+
+        [Fact]
         public void ListsReadsCreatesAndDeletesSubsets()
         {
             OpenManager manager = Connect();

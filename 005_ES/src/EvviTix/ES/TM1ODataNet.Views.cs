@@ -184,7 +184,8 @@ namespace EvviTix.ES
         /// A view's definition, or null when the server has no such view. An MDX view gives MDX; a native view
         /// gives its column, row and title dimensions, each with its named Subset, else its expression as MDX,
         /// and the subset's alias as Alias and Caption. Members holds a row or column subset's elements (left
-        /// out for a named or dynamic subset larger than a threshold above 0) and a title's selected element.
+        /// out for a named or dynamic subset larger than a threshold above 0) and a title's selected element
+        /// (first, followed by the other elements of an unnamed subset without expression).
         /// CubeDimensions lists the cube's dimensions in cube order.
         /// </summary>
         public ESViewDefn GetViewDefn(string cubeName, string viewName, int largeSubsetThreshold, bool privateView)
@@ -222,7 +223,12 @@ namespace EvviTix.ES
                 }
                 JArray elements = (JArray)subset["Elements"];
                 if (axis["Selected"] is JObject selected)
+                {
                     dim.Members.Add((string)selected["Name"]);
+                    // A title's unnamed subset without expression is kept whole: its other elements follow the selected one.
+                    if (dim.Subset == null && dim.MDX == null)
+                        dim.Members.AddRange(elements.Select(e => (string)e["Name"]).Where(e => e != dim.Members[0]));
+                }
                 else if (largeSubsetThreshold <= 0 || elements.Count <= largeSubsetThreshold || dim.Subset == null && dim.MDX == null)
                     dim.Members.AddRange(elements.Select(e => (string)e["Name"]));
                 return dim;
@@ -439,7 +445,7 @@ namespace EvviTix.ES
         }
 
         /// <summary>
-        /// Sets every numeric cell of a view to zero over all members of its title dimensions: the view's
+        /// Sets every numeric cell of a view to zero over all members of its title dimensions' subsets: the view's
         /// non-empty cells, with the titles' sets on the rows, are read as a cellset and 0 is written to each;
         /// the server spreads a zero on a consolidated cell down to its leaves.
         /// </summary>
