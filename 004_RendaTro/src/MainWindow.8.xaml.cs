@@ -501,7 +501,8 @@ namespace RendaTro
         /// <summary>
         /// Adds the dimensions, all of them or those named in nameFilters. The server lists
         /// dimensions only, so each gets its same-named hierarchy here, with that hierarchy's
-        /// public subsets and its attributes.
+        /// public subsets, the user's private ones when the server includes private objects, and
+        /// its attributes.
         /// </summary>
         void PopulateTM1Dimensions(TreeItem objectTree, TM1Server tm1Server, bool isSourceConnection, DoWorkEventArgs eargs, List<string> nameFilters = null)
         {
@@ -522,6 +523,7 @@ namespace RendaTro
                 {
                     var hierarchy = new ESHierarchyItem { ID = dimension.Name, Name = dimension.Name };
                     hierarchy.Subsets = tm1Server.DimensionSubsets(dimension.Name, dimension.Name);
+                    hierarchy.PrivateSubsets = tm1Server.DimensionPrivateSubsets(dimension.Name, dimension.Name);
                     hierarchy.Attributes = tm1Server.DimensionAttributes(dimension.Name, dimension.Name);
                     dimension.Hierarchies = new ESHierarchyList();
                     dimension.Hierarchies.Items.Add(hierarchy);
@@ -531,7 +533,8 @@ namespace RendaTro
         }
 
         /// <summary>
-        /// Adds the subsets under the hierarchy's "Subsets" item, made when there is any.
+        /// Adds the subsets under the hierarchy's "Subsets" item, made when there is any; those
+        /// typed PrivateSubset become private subset items.
         /// </summary>
         void PopulateTM1Subsets(ESSubsetList subsets, TreeItem hierarchyTreeItem, TM1Server tm1Server, bool isSourceConnection, DoWorkEventArgs eargs)
         {
@@ -546,7 +549,7 @@ namespace RendaTro
                 {
                     return;
                 }
-                AddServerTreeItem(subsetsTreeItem, subset.Name, GroupType.NotApplicable, ObjectType.Subset, tm1Server, isSourceConnection);
+                AddServerTreeItem(subsetsTreeItem, subset.Name, GroupType.NotApplicable, subset.Type == ESObjectType.PrivateSubset ? ObjectType.PrivateSubset : ObjectType.Subset, tm1Server, isSourceConnection);
             }
         }
 

@@ -441,6 +441,23 @@ namespace RendaTro
             return _tm1ApiNetManager.TM1DimensionSubsets(dimName, hierarchyName, true);
         }
 
+        /// <summary>
+        /// The user's private subsets of a hierarchy, typed PrivateSubset: those listed with them
+        /// but not without. Null unless IncludePrivateObjects is set.
+        /// </summary>
+        public ESSubsetList DimensionPrivateSubsets(string dimName, string hierarchyName)
+        {
+            if (!IncludePrivateObjects)
+            {
+                return null;
+            }
+            List<ESSubsetItem> subsets = DimensionSubsets(dimName, hierarchyName).Items;
+            ESSubsetList privateSubsets = _tm1ApiNetManager.TM1DimensionSubsets(dimName, hierarchyName, true, false, null);
+            privateSubsets.Items.RemoveAll(x => subsets.Exists(y => y.Name == x.Name));
+            privateSubsets.Items.ForEach(x => x.Type = ESObjectType.PrivateSubset);
+            return privateSubsets;
+        }
+
         public List<ESAttribute> DimensionAttributes(string dimName, string hierarchyName)
         {
             return _tm1ApiNetManager.TM1DimensionAttributes(dimName, hierarchyName);

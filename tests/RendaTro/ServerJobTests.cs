@@ -176,6 +176,27 @@ namespace Backend.Tests.Desktop
         }
 
         /// <summary>
+        /// A user's private subsets are listed for the tree, as PrivateSubset items, only with
+        /// private objects on, and are read as the compare reads them.
+        /// </summary>
+        [Fact]
+        public void PrivateSubsetsAreListedWithPrivateObjectsOn()
+        {
+            TM1Connection connection = Connection(Host(), "Sales", password: "pear");
+            connection.Username = "Ann";
+            TM1Server server = Connect(connection);
+
+            Assert.Null(server.DimensionPrivateSubsets("Region", "Region"));
+            server.IncludePrivateObjects = true;
+            ESSubsetItem mine = server.DimensionPrivateSubsets("Region", "Region").Items.Single();
+            TreeItem hierarchy = Items(Tree(server, "Region", false)).Single(x => x.Object == ObjectType.Hierarchy);
+            TreeItem subset = Add(Add(hierarchy, "Subsets", GroupType.Parent, ObjectType.Subsets, server), mine.Name, GroupType.NotApplicable, ObjectType.PrivateSubset, server);
+
+            Assert.Equal(new[] { "Mine", "PrivateSubset" }, new[] { mine.Name, mine.Type.ToString() });
+            Assert.Equal(new[] { "USA" }, ((CompareTM1SubsetDefn)server.GetCompareDefn(subset, new CompareArgs()).ObjectDefn).Members);
+        }
+
+        /// <summary>
         /// The snapshot holds the definitions Snapshot.SaveItem collects with SnapshotArgs; the
         /// compare reads each side as CompareTreeItem does, the snapshot side through a TM1Server over
         /// the snapshot connection, from the definitions the snapshot load puts on the tree.

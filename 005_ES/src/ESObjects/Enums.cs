@@ -54,7 +54,8 @@ namespace ESObjects
         PublishedView_Option,
         PublishedView_Unpublished,
         PublishedView_WithError,
-        Error
+        Error,
+        PrivateSubset
     }
 
     /// <summary>
