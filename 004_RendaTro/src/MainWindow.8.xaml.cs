@@ -499,8 +499,7 @@ namespace RendaTro
         }
 
         /// <summary>
-        /// Adds the dimensions, all of them or those named in nameFilters. The server lists
-        /// dimensions only, so each gets its same-named hierarchy here, with that hierarchy's
+        /// Adds the dimensions, all of them or those named in nameFilters, each hierarchy with its
         /// public subsets, the user's private ones when the server includes private objects, and
         /// its attributes.
         /// </summary>
@@ -519,14 +518,11 @@ namespace RendaTro
                     return;
                 }
                 Log.DEBUG("Adding dimension [" + dimension.Name + "]...", EventLogEntryType.Information);
-                if (!dimension.HasHierarchies())
+                foreach (ESHierarchyItem hierarchy in dimension.Hierarchies.Items)
                 {
-                    var hierarchy = new ESHierarchyItem { ID = dimension.Name, Name = dimension.Name };
-                    hierarchy.Subsets = tm1Server.DimensionSubsets(dimension.Name, dimension.Name);
-                    hierarchy.PrivateSubsets = tm1Server.DimensionPrivateSubsets(dimension.Name, dimension.Name);
-                    hierarchy.Attributes = tm1Server.DimensionAttributes(dimension.Name, dimension.Name);
-                    dimension.Hierarchies = new ESHierarchyList();
-                    dimension.Hierarchies.Items.Add(hierarchy);
+                    hierarchy.Subsets = tm1Server.DimensionSubsets(dimension.Name, hierarchy.Name);
+                    hierarchy.PrivateSubsets = tm1Server.DimensionPrivateSubsets(dimension.Name, hierarchy.Name);
+                    hierarchy.Attributes = tm1Server.DimensionAttributes(dimension.Name, hierarchy.Name);
                 }
                 AddDimensionItem(dimensionsTreeItem, dimension, isSourceConnection, tm1Server, eargs);
             }

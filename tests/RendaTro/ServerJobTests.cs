@@ -175,6 +175,14 @@ namespace Backend.Tests.Desktop
             Assert.Equal(new[] { "Finance" }, server.Applications().Select(x => x.Name));
         }
 
+        [Fact]
+        public void DimensionsAreListedWithTheirHierarchies()
+        {
+            TM1Server server = Connect(Connection(Host(model => ((JArray)model["Dimensions"][0]["Hierarchies"]).Add(new JObject { ["Name"] = "By Currency", ["Elements"] = new JArray() })), "Sales"));
+
+            Assert.Equal(new[] { "Region", "By Currency" }, server.Dimensions().Items.Single(x => x.Name == "Region").Hierarchies.Items.Select(x => x.Name));
+        }
+
         /// <summary>
         /// A user's private subsets are listed for the tree, as PrivateSubset items, only with
         /// private objects on, and are read as the compare reads them.

@@ -109,7 +109,7 @@ namespace EvviTix.ES
                 string name = (string)dim["Name"];
                 JToken hierarchy = dim["Hierarchies"].FirstOrDefault(h => string.Equals((string)h["Name"], name, StringComparison.OrdinalIgnoreCase));
                 if (PassesFilters(filters, name))
-                    list.Items.Add(new ESDimensionItem(name, (int?)hierarchy?["Cardinality"] ?? 0) { Type = ESObjectType.TM1 });
+                    list.Items.Add(new ESDimensionItem(name, (int?)hierarchy?["Cardinality"] ?? 0) { Type = ESObjectType.TM1, Hierarchies = new ESHierarchyList { Items = dim["Hierarchies"].Select(h => new ESHierarchyItem { ID = (string)h["Name"], Name = (string)h["Name"] }).ToList() } });
             }
             return list;
         }
