@@ -114,11 +114,18 @@ namespace RendaTro
     {
         /// <summary>
         /// The view definition to read for a side (the view to clear for the destination when it
-        /// has one) and the data stored with this definition, if any.
+        /// has one), in a copy that suppresses zero rows and columns as ViewExtractOptions asks
+        /// when there are any, and the data stored with this definition, if any.
         /// </summary>
         public void GetViewDefn(CompareTableType tableType, out CompareTM1ViewDefn viewDefn, out ESView esView)
         {
             viewDefn = tableType == CompareTableType.DestinationTable && ViewToClearDefn != null ? ViewToClearDefn : ViewDefn;
+            if (ViewExtractOptions != null)
+            {
+                viewDefn = viewDefn.Clone();
+                viewDefn.SuppressZerosOnRows = ViewExtractOptions.bSuppressRowZeros;
+                viewDefn.SuppressZerosOnColumns = ViewExtractOptions.bSuppressColZeros;
+            }
             esView = Results != null ? Results.Results as ESView : null;
         }
     }

@@ -333,5 +333,41 @@ namespace Backend.Tests.Desktop
             ESView view = JObject.Parse(treeItem.SourceContent).ToObject<ESView>();
             Assert.Equal(new[] { "France", "Germany" }, view.RowSet.Rows.Select(x => x.RowDimensions[0].ID));
         }
+
+        /// <summary>
+        /// A view data compare reads both sides with the extract options CompareTreeItem sets:
+        /// a destination that only adds an all-zero row is Identical, a changed value Different.
+        /// </summary>
+        [Fact]
+        public void ViewDataCompareSuppressesZeroRows()
+        {
+            Action<JObject> unsuppressed = model => model["Cubes"][0]["Views"][0]["SuppressEmptyRows"] = false;
+            TM1Server source = Connect(Connection(Host(unsuppressed), "Sales"));
+            var viewData = new CompareViewDataDefn { Name = "Europe Q1 View Data", CubeName = "Sales", ViewName = "Europe Q1" };
+            viewData.ViewDefn = source.GetTM1DefnView(viewData.ViewName, viewData.CubeName, false, new CompareArgs());
+            viewData.ViewExtractOptions = new global::RenneNia.XMLViewOptions { bSkipRuleValues = true, bSkipZeros = true, bSuppressColZeros = true, bSuppressRowZeros = true };
+            CompareTM1ViewDefn viewDefn;
+            ESView storedView;
+            viewData.GetViewDefn(CompareTableType.SourceTable, out viewDefn, out storedView);
+
+            var results = new List<CompareResultType>();
+            foreach (int germany in new[] { 20, 21 })
+            {
+                TM1Server destination = Connect(Connection(Host(model =>
+                {
+                    unsuppressed(model);
+                    ((JArray)model["Dimensions"][0]["Hierarchies"][0]["Subsets"][0]["Elements"]).Add("Canada");
+                    model["Cubes"][0]["Cells"]["Germany|Jan|Units"] = germany;
+                }), "Sales copy", false));
+                var viewDatas = new TreeItem(null, "View Data", GroupType.Parent, ObjectType.ViewDatas);
+                TreeItem treeItem = Add(viewDatas, viewData.Name, GroupType.NotApplicable, ObjectType.ViewData, source);
+                treeItem.UpdateSourceTableContent(new DataProvider(source.TM1CubeView(viewDefn, storedView), treeItem), false);
+                treeItem.UpdateDestinationTableContent(new DataProvider(destination.TM1CubeView(viewDefn, storedView), treeItem), false);
+                viewDatas.UpdateCompareResultsRecursive(SelectionType.All);
+                results.Add(treeItem.CompareResult);
+            }
+
+            Assert.Equal(new[] { CompareResultType.Identical, CompareResultType.Different }, results.ToArray());
+        }
     }
 }
