@@ -571,8 +571,8 @@ namespace RendaTro
             }
 
             // A ViewData item is never created for the source side, and in that case the method
-            // returns null. The connection must not be null when the type is ViewData.
-            if (objectType == ObjectType.ViewData && connection.IsSourceConnection == true)
+            // returns null. With no connection it is found or created like any other item.
+            if (objectType == ObjectType.ViewData && connection != null && connection.IsSourceConnection == true)
             {
                 // do nothing.
             }
