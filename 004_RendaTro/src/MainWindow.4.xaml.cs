@@ -44,7 +44,9 @@ namespace RendaTro
 
         public Connection DestinationConnection
         {
-            get { return _destinationConnection; }
+            // The destination is read from the loaded "All Objects" item, so it is null until a
+            // load has finished successfully.
+            get { return _allObjectsTreeItem != null ? _allObjectsTreeItem.ChildConnection : null; }
         }
 
         #endregion
@@ -70,6 +72,7 @@ namespace RendaTro
             // shows "All Objects" as the single root row.
             var baseTreeItem = new TreeItem(null, "Base", GroupType.Parent, ObjectType.None);
             treeItemArgs.RootTreeItem = AddOrReturnTreeItem(baseTreeItem, "All Objects", ObjectType.AllObjects);
+            treeItemArgs.RootTreeItem.ChildConnection = treeItemArgs.DestinationConnection;
 
             // The group items are created up front, in this order, so they appear even when
             // neither side has objects of that kind, and later population reuses them by name.
@@ -388,6 +391,7 @@ namespace RendaTro
             {
                 try
                 {
+                    treeItemArgs.RootTreeItem.ChildConnection = treeItemArgs.DestinationConnection;
                     PopulateSnapshot(treeItemArgs.DestinationConnection as SnapshotConnection, false, eargs);
                 }
                 catch (Exception destinationException)

@@ -375,6 +375,12 @@ namespace RendaTro
             }
         }
 
+        /// <summary>
+        /// The destination connection the items under this one were loaded against; the load sets
+        /// it on "All Objects".
+        /// </summary>
+        public Connection ChildConnection { get; set; }
+
         public CompareResultsFilterType CompareResultsFilter
         {
             get
