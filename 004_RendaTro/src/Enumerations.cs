@@ -11,8 +11,6 @@ namespace RendaTro
         Dimension,
         Hierarchy,
         Parent,
-        None = NotApplicable,
-        NotSet = NotApplicable,
     }
 
     public enum MigrateActionSetterType
@@ -65,8 +63,7 @@ namespace RendaTro
         [EnumMember(Value = "TM1Predefined"), Obsolete()]
         Predefined,
         [EnumMember(Value = "TM1UserPrompted"), Obsolete()]
-        UserPrompted,
-        Unknown = None
+        UserPrompted
     }
 
     public enum RelationshipType
@@ -187,8 +184,7 @@ namespace RendaTro
         ViewDatas,
         Hierarchies,
         Hierarchy,
-        PrivateViews,
-        SubsetPrivate = PrivateSubset
+        PrivateViews
     }
 
     public enum ContextMenuType

@@ -684,7 +684,7 @@ namespace RendaTro
         public bool IsTreeItemFiltered(TreeItem treeItem)
         {
             //parents and structural objects are kept visible to provide context to filtered objects, so they are filtered only if all their children are
-            if (treeItem.Group == GroupType.None || treeItem.Group == GroupType.Cube)
+            if (treeItem.Group == GroupType.NotApplicable || treeItem.Group == GroupType.Cube)
             {
                 //status filtering
                 if (cbOnBothConnections.IsChecked == true && treeItem.StatusFilter != StatusFilterType.OnBothConnections) return true;

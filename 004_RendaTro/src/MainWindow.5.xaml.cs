@@ -528,7 +528,7 @@ namespace RendaTro
 
                         // Details need a compare result and are disabled on group nodes.
                         if (uvTreeItem.CompareResult == CompareResultType.None ||
-                            uvTreeItem.Group != GroupType.None)
+                            uvTreeItem.Group != GroupType.NotApplicable)
                         {
                             this.cxmnuDetails.IsEnabled = false;
                             this.cxmnuDetailsJSON.IsEnabled = false;
@@ -544,7 +544,7 @@ namespace RendaTro
 
                         // Bulk check shortcuts are offered only on group nodes, and only when a
                         // matching child folder exists somewhere below them.
-                        if (uvTreeItem.Group != GroupType.None)
+                        if (uvTreeItem.Group != GroupType.NotApplicable)
                         {
                             //They are allowed to check more than one item at once.
                             if (uvTreeItem.Object == ObjectType.Cubes || uvTreeItem.Object == ObjectType.Cube)

@@ -356,7 +356,7 @@ namespace RendaTro
 							pTI = AddOrReturnTreeItem(treeItemArgs.RootTreeItem.FindChildTreeItemByName("Dimensions"), setDefn.DimName, ObjectType.Dimension, connection);
 							pTI = AddOrReturnTreeItem(pTI, setDefn.HierarchyName, ObjectType.Hierarchy, connection);
 							pTI = AddOrReturnTreeItem(pTI, "Subsets", ObjectType.Subsets, null);
-							nTI = AddOrReturnTreeItem(pTI, setDefn.Subset, setDefn.Private == true ? ObjectType.SubsetPrivate : ObjectType.Subset, connection);
+							nTI = AddOrReturnTreeItem(pTI, setDefn.Subset, setDefn.Private == true ? ObjectType.PrivateSubset : ObjectType.Subset, connection);
 							break;
 						}
 					case "CompareTM1ProcessDefn":

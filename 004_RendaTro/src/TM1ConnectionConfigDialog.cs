@@ -68,9 +68,9 @@ namespace RendaTro
             _tm1Connection = tm1Connection;
             _mainWindow = mainWindow;
             _folderBrowserDialog = new FolderBrowserDialog();
-            // Unknown is replaced by TM1Predefined so ConnectionType always reports a concrete
+            // None is replaced by TM1Predefined so ConnectionType always reports a concrete
             // method to the layout.
-            if (_tm1Connection.TM1ConnectionMethod == TM1ConnectionType.Unknown)
+            if (_tm1Connection.TM1ConnectionMethod == TM1ConnectionType.None)
             {
                 _tm1Connection.TM1ConnectionMethod = TM1ConnectionType.TM1Predefined;
             }

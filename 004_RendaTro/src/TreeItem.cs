@@ -1197,7 +1197,7 @@ namespace RendaTro
 
         public bool IsGroup()
         {
-            return Group != GroupType.NotSet || Object == ObjectType.Folder;
+            return Group != GroupType.NotApplicable || Object == ObjectType.Folder;
         }
 
         /// <summary>
@@ -2003,7 +2003,7 @@ namespace RendaTro
                 {
                     // A grouping item that is not an attribute never takes CopyValues from its
                     // children; it keeps its current action instead.
-                    if (Group != GroupType.NotSet && newTreeItemMigrateAction == MigrateActionType.CopyValues && Object != ObjectType.Attribute && Object != ObjectType.Attributes)
+                    if (Group != GroupType.NotApplicable && newTreeItemMigrateAction == MigrateActionType.CopyValues && Object != ObjectType.Attribute && Object != ObjectType.Attributes)
                     {
                         newTreeItemMigrateAction = tempTreeItemMigrateAction;
                     }
