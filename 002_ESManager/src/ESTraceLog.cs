@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
@@ -68,17 +67,10 @@ namespace ESManager
     }
 
     /// <summary>
-    /// The trace entries recorded by the manager, most recent last.
+    /// Writes the manager's trace entries to the trace listeners.
     /// </summary>
     public static class ESTraceLog
     {
-        private static readonly List<ESTraceItem> _items = new List<ESTraceItem>();
-
-        public static List<ESTraceItem> Items
-        {
-            get { lock (_items) return new List<ESTraceItem>(_items); }
-        }
-
         public static void AddItem(string text)
         {
             AddItem(new ESTraceItem(text));
@@ -91,8 +83,6 @@ namespace ESManager
 
         private static void AddItem(ESTraceItem item)
         {
-            lock (_items)
-                _items.Add(item);
             Trace.WriteLine(item.EventType + ": " + item.Text);
         }
     }

@@ -79,15 +79,9 @@ namespace RendaTro
         public DataProvider(ESView view, TreeItem treeItem)
         {
             View = view;
-            TreeItem = treeItem;
         }
 
         public ESView View { get; private set; }
-
-        /// <summary>
-        /// The view data item the data was read for.
-        /// </summary>
-        public TreeItem TreeItem { get; private set; }
 
         /// <summary>
         /// The data as compared text; null when nothing was read. Unless isExtract is set, a

@@ -177,17 +177,6 @@ namespace RendaTro
         }
 
         /// <summary>
-        /// Names of the dimensions the view uses that the tree does not show on tm1Server.
-        /// </summary>
-        public static List<string> GetMissingDimensionNames(CompareTM1ViewDefn viewDefn, TM1Server tm1Server, TreeItem allObjectsTreeItem)
-        {
-            TreeItem dimensionsTreeItem = allObjectsTreeItem.FindChildTreeItemByName("Dimensions");
-            IEnumerable<ESDimensionDefn> titles = viewDefn.TitleDims ?? new List<ESTitleDefn>();
-            return GetAxisDimensions(viewDefn).Concat(titles).Select(x => x.Name).Distinct()
-                .Where(x => dimensionsTreeItem == null || !tm1Server.ObjectExistsOnServer(dimensionsTreeItem.FindChildTreeItemByName(x))).ToList();
-        }
-
-        /// <summary>
         /// The members by ID, children included.
         /// </summary>
         public static Hashtable LoadMemberLookup(List<ESMember> members)

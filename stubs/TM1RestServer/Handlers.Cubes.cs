@@ -22,9 +22,6 @@ namespace TM1RestServer
         [Route("GET", "Cubes")]
         private JToken GetCubes(Request r) => List(r.Options, Model.Cubes.Select(c => CubeJson(c, r.Options)));
 
-        [Route("GET", "ModelCubes()")]
-        private JToken GetModelCubes(Request r) => List(r.Options, Model.Cubes.Where(c => !c.Name.StartsWith("}")).Select(c => CubeJson(c, r.Options)));
-
         [Route("GET", "Cubes()")]
         private JToken GetCube(Request r) => CubeJson(Model.GetCube(r[0]), r.Options);
 

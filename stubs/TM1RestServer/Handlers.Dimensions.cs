@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 
 namespace TM1RestServer
@@ -190,13 +189,6 @@ namespace TM1RestServer
             return null;
         }
 
-        [Route("GET", "Dimensions()/Hierarchies")]
-        private JToken GetHierarchies(Request r)
-        {
-            var d = Model.GetDimension(r[0]);
-            return List(r.Options, d.Hierarchies.Select(h => HierarchyJson(d, h, r.Options)));
-        }
-
         [Route("GET", "Dimensions()/Hierarchies()")]
         private JToken GetHierarchy(Request r) => HierarchyJson(Model.GetDimension(r[0]), Model.GetHierarchy(r[0], r[1]), r.Options);
 
@@ -245,17 +237,6 @@ namespace TM1RestServer
             return ElementJson(Model.GetDimension(r[0]), h, h.GetElement(r[2]), r.Options);
         }
 
-        [Route("GET", "Dimensions()/Hierarchies()/Elements()/Components")]
-        [Route("GET", "Dimensions()/Hierarchies()/Elements()/Parents")]
-        private JToken GetElementRelatives(Request r)
-        {
-            var d = Model.GetDimension(r[0]);
-            var h = Model.GetHierarchy(r[0], r[1]);
-            var e = h.GetElement(r[2]);
-            var relatives = r.Pattern.EndsWith("Components") ? h.Children(e) : h.Parents(e);
-            return List(r.Options, relatives.Select(x => ElementJson(d, h, x, r.Options)));
-        }
-
         [Route("POST", "Dimensions()/Hierarchies()/Elements")]
         private JToken CreateElement(Request r)
         {
@@ -288,30 +269,12 @@ namespace TM1RestServer
             return null;
         }
 
-        [Route("GET", "Dimensions()/Hierarchies()/Edges")]
-        private JToken GetEdges(Request r) => List(r.Options, Edges(Model.GetHierarchy(r[0], r[1])).Select(e => Shape(r.Options, e)));
-
         [Route("POST", "Dimensions()/Hierarchies()/Edges")]
         private JToken CreateEdge(Request r)
         {
             AddEdge(Model.GetHierarchy(r[0], r[1]), r.Body);
             r.Status = 201;
             return r.Body;
-        }
-
-        /// <summary>
-        /// The key is ParentName='p',ComponentName='c'.
-        /// </summary>
-        [Route("DELETE", "Dimensions()/Hierarchies()/Edges()")]
-        private JToken DeleteEdge(Request r)
-        {
-            var h = Model.GetHierarchy(r[0], r[1]);
-            var key = Regex.Matches(r[2], @"(\w+)\s*=\s*'((?:[^']|'')*)'").Cast<Match>()
-                .ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value.Replace("''", "'"), StringComparer.OrdinalIgnoreCase);
-            if (!key.ContainsKey("ParentName") || !key.ContainsKey("ComponentName"))
-                throw new RestException(400, "Edge key needs ParentName and ComponentName");
-            h.GetElement(key["ParentName"]).Components.RemoveAll(c => Model.Same(c.Name, key["ComponentName"]));
-            return null;
         }
 
         [Route("GET", "Dimensions()/Hierarchies()/ElementAttributes")]

@@ -1,4 +1,4 @@
-// Stand-in for the TM1 server's REST API: server configuration, the active session, users and groups.
+// Stand-in for the TM1 server's REST API: server configuration, the active session and the active user with its groups.
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
@@ -23,8 +23,6 @@ namespace TM1RestServer
         private JToken GetConfiguration(Request r) => Shape(r.Options, ConfigurationJson());
 
         [Route("GET", "Configuration/ServerName")]
-        [Route("GET", "Configuration/ProductVersion")]
-        [Route("GET", "Configuration/ClientCAMURI")]
         private JToken GetConfigurationValue(Request r) => new JObject { ["value"] = ConfigurationJson()[r.Pattern.Substring(r.Pattern.IndexOf('/') + 1)] };
 
         private static JObject UserJson(Account u, QueryOptions o)
@@ -44,18 +42,6 @@ namespace TM1RestServer
 
         [Route("GET", "ActiveUser")]
         private JToken GetActiveUser(Request r) => UserJson(r.User, r.Options);
-
-        [Route("GET", "ActiveUser/Groups")]
-        private JToken GetActiveUserGroups(Request r) => List(r.Options, r.User.Groups.Select(g => GroupJson(g, r.Options)));
-
-        [Route("GET", "Users")]
-        private JToken GetUsers(Request r) => List(r.Options, Model.Users.Select(u => UserJson(u, r.Options)));
-
-        [Route("GET", "Users()")]
-        private JToken GetUser(Request r) => UserJson(Model.Get(Model.Users, r[0], "User"), r.Options);
-
-        [Route("GET", "Users()/Groups")]
-        private JToken GetUserGroups(Request r) => List(r.Options, Model.Get(Model.Users, r[0], "User").Groups.Select(g => GroupJson(g, r.Options)));
 
         [Route("GET", "ActiveSession")]
         private JToken GetActiveSession(Request r)

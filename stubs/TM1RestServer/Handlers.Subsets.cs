@@ -101,7 +101,6 @@ namespace TM1RestServer
         }
 
         [Route("GET", "Dimensions()/Hierarchies()/Subsets()/Elements")]
-        [Route("GET", "Dimensions()/Hierarchies()/PrivateSubsets()/Elements")]
         private JToken GetSubsetElements(Request r)
         {
             var d = Model.GetDimension(r[0]);

@@ -1,12 +1,11 @@
 // Stand-in for the TM1 server's REST API: a small MDX set evaluator over the model, for the expression shapes
 // the project's callers build ({...} lists, [d].[h].Members, .Children, TM1SubsetAll, TM1FilterByLevel,
-// TM1DrillDownMember/DrillDownMember, Descendants, Hierarchize, Filter on attributes, TM1Sort, Order,
-// Except/Union/Intersect/Head/Tail/Distinct, TM1FilterByPattern, TM1SubsetToSet), and ExecuteMDXSetExpression.
+// TM1DrillDownMember/DrillDownMember, Hierarchize, Filter on attributes, TM1Sort, Order, Except,
+// TM1SubsetToSet), and ExecuteMDXSetExpression.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 
 namespace TM1RestServer
@@ -286,7 +285,6 @@ namespace TM1RestServer
         private List<MdxMember> Call(string name, List<Node> args)
         {
             List<MdxMember> Arg(int i) => EvalSet(args[i]);
-            int Int(int i) => (int)Number(args[i]);
             string Flag(int i) => args.Count > i ? Word(args[i]) : null;
             switch (name)
             {
@@ -319,25 +317,6 @@ namespace TM1RestServer
                             Drill(m, true);
                         return result;
                     }
-                case "DESCENDANTS":
-                    {
-                        string flag = Flag(2) ?? (args.Count > 1 ? "SELF" : "SELF_AND_AFTER");
-                        int depth = args.Count > 1 ? Int(1) : 0;
-                        var result = new List<MdxMember>();
-                        void Walk(MdxMember m, int distance)
-                        {
-                            bool leaf = m.Hierarchy.Children(m.Element).Count == 0;
-                            if (flag == "SELF" && distance == depth || flag == "SELF_AND_AFTER" && distance >= depth
-                                || flag == "SELF_AND_BEFORE" && distance <= depth || flag == "AFTER" && distance > depth
-                                || flag == "BEFORE" && distance < depth || flag == "LEAVES" && leaf && distance <= depth)
-                                result.Add(m);
-                            foreach (var c in Children(m))
-                                Walk(c, distance + 1);
-                        }
-                        foreach (var m in Arg(0))
-                            Walk(m, 0);
-                        return result;
-                    }
                 case "FILTER":
                     return Arg(0).Where(m => Truth(Value(args[1], m))).ToList();
                 case "TM1SORT":
@@ -361,27 +340,6 @@ namespace TM1RestServer
                         var b = Arg(1);
                         return Arg(0).Where(m => !b.Any(x => Same(x, m))).ToList();
                     }
-                case "INTERSECT":
-                    {
-                        var b = Arg(1);
-                        return Arg(0).Where(m => b.Any(x => Same(x, m))).ToList();
-                    }
-                case "UNION":
-                    return Distinct(Arg(0).Concat(Arg(1)));
-                case "DISTINCT":
-                    return Distinct(Arg(0));
-                case "HEAD":
-                    return Arg(0).Take(args.Count > 1 ? Int(1) : 1).ToList();
-                case "TAIL":
-                    {
-                        var set = Arg(0);
-                        return set.Skip(set.Count - (args.Count > 1 ? Int(1) : 1)).ToList();
-                    }
-                case "TM1FILTERBYPATTERN":
-                    {
-                        var pattern = new Regex("^" + Regex.Escape(Text(args[1])).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase);
-                        return Arg(0).Where(m => pattern.IsMatch(m.Element.Name)).ToList();
-                    }
                 case "TM1SUBSETTOSET":
                     {
                         var (d, h) = HierarchyOf(args[0]);
@@ -395,15 +353,6 @@ namespace TM1RestServer
                 default:
                     throw Error("function " + name + " is not supported");
             }
-        }
-
-        private static List<MdxMember> Distinct(IEnumerable<MdxMember> set)
-        {
-            var result = new List<MdxMember>();
-            foreach (var m in set)
-                if (!result.Any(x => Same(x, m)))
-                    result.Add(m);
-            return result;
         }
 
         /// <summary>

@@ -6,15 +6,11 @@ namespace Telerik.Windows.Documents.Model
 {
     public enum RadTextAlignment
     {
-        Left,
-        Center,
-        Right,
-        Justify
+        Left
     }
 
     public enum TableLayoutMode
     {
-        AutoFit,
         Fixed
     }
 

@@ -51,7 +51,7 @@ namespace Telerik.Windows.Documents.FormatProviders.Html
                 var table = block as Table;
                 if (table != null)
                 {
-                    html.Append(table.LayoutMode == TableLayoutMode.Fixed ? "<table style=\"table-layout: fixed; width: 100%;\">\n" : "<table>\n");
+                    html.Append("<table style=\"table-layout: fixed; width: 100%;\">\n");
                     foreach (TableRow row in table.Rows)
                     {
                         html.Append("<tr>\n");

@@ -19,10 +19,8 @@ namespace EvviTix.ES
     /// </summary>
     public partial class TM1ODataNet
     {
-        private readonly LanguageNet _language;
         private readonly LoggerNet _logger;
         private ConfigNet _config;
-        private DataCacheNet _cache;
         private string _connectionName = "";
         private TM1Connection _connection;
         private CookieContainer _cookies = new CookieContainer();
@@ -31,7 +29,6 @@ namespace EvviTix.ES
 
         public TM1ODataNet(LanguageNet language, LoggerNet logger)
         {
-            _language = language;
             _logger = logger;
         }
 
@@ -40,7 +37,6 @@ namespace EvviTix.ES
         /// </summary>
         public void Initialize(ConfigNet config, DataCacheNet cache, string connectionName)
         {
-            _cache = cache;
             _connectionName = connectionName ?? "";
             ReadConfig(config);
         }

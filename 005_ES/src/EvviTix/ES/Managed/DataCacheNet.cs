@@ -1,32 +1,19 @@
-using ESObjects;
-
 namespace EvviTix.ES.Managed
 {
     /// <summary>
-    /// The engine's cache for one named connection, set up from the same configuration as the
-    /// logger.
+    /// The engine's cache for one named connection. It keeps nothing: every call asks the server.
     /// </summary>
     public class DataCacheNet
     {
-        private readonly LanguageNet _language;
-        private readonly LoggerNet _logger;
-
         public DataCacheNet(LanguageNet language, LoggerNet logger)
         {
-            _language = language;
-            _logger = logger;
         }
 
-        public ESConfig Config { get; private set; }
-        public string Name { get; private set; }
-
         /// <summary>
-        /// Binds the cache to a configuration and a connection name, such as "Default".
+        /// Sets the cache up for a configuration and a connection name, such as "Default".
         /// </summary>
         public void Initialize(ConfigNet config, string name)
         {
-            Config = config.GetESConfig();
-            Name = name;
         }
     }
 }

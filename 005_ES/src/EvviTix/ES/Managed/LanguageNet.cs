@@ -2,19 +2,13 @@ namespace EvviTix.ES.Managed
 {
     /// <summary>
     /// Where the message texts are: the folder, the base file name and the culture, as in
-    /// folder "C:\App\", base name "Language" and culture "en".
+    /// folder "C:\App\", base name "Language" and culture "en"; the texts
+    /// in use are built in.
     /// </summary>
     public class LanguageNet
     {
         public LanguageNet(string path, string baseName, string culture)
         {
-            Path = path;
-            BaseName = baseName;
-            Culture = culture;
         }
-
-        public string Path { get; }
-        public string BaseName { get; }
-        public string Culture { get; }
     }
 }

@@ -17,12 +17,10 @@ namespace EvviTix.ES.Managed
         private bool _enabled;
         private string _logFile;
         private string _traceFile;
-        private readonly LanguageNet _language;
         private LogInfo _info;
 
         public LoggerNet(LanguageNet language)
         {
-            _language = language;
         }
 
         /// <summary>
