@@ -37,6 +37,8 @@ namespace Backend.Tests
 
         public void ChoreDelete(string name) => TM1ChoreDelete(name);
 
+        public void ChoreExecute(string name, EmailInfo emailInfo) => TM1ChoreExecute(name, emailInfo);
+
         public List<string> ProcessChores(string name)
         {
             Error error = null;

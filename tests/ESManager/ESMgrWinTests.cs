@@ -8,7 +8,7 @@ using RenneNia;
 using TM1RestServer;
 using Xunit;
 
-namespace Backend.Tests.ESMgr
+namespace Backend.Tests.ESManager
 {
     /// <summary>
     /// ESMgrWin built from an ESConfig over OData, against the TM1 REST stand-in started for each test on a free

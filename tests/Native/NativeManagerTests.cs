@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Mail;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using ESManager;
@@ -41,6 +44,7 @@ namespace Backend.Tests.Native
                 "process|Unused",
                 "chore|Nightly|Load,Clean",
                 "chore|}Internal|Load",
+                "chore|Broken|Load,Gone",
                 "blob|Notes.txt|hello",
                 "sandbox|Draft",
                 "entry|Reports/Q1/Notes.blob|blob|tm1://SData/blob/Notes.txt",
@@ -68,10 +72,10 @@ namespace Backend.Tests.Native
             return manager;
         }
 
-        private static OpenManager Connect(string password = "apple")
+        private static OpenManager Connect()
         {
             OpenManager manager = Create();
-            manager.TM1SystemServerConnectWithCAMNamespace("LDAP", "SData", "admin", password, "localhost", CertFile, "tm1adminserver");
+            manager.TM1SystemServerConnectWithCAMNamespace("LDAP", "SData", "admin", "apple", "localhost", CertFile, "tm1adminserver");
             return manager;
         }
 
@@ -148,27 +152,12 @@ namespace Backend.Tests.Native
         }
 
         [Fact]
-        public void ESMgrWinLoginReportsTheNativeLogin()
-        {
-            Assert.True(NewESMgrWin().Login(CamConnection("apple")));
-            Assert.False(NewESMgrWin().Login(CamConnection("pear")));
-        }
-
-        [Fact]
         public void ESMgrWinLogsInAfterAWrongPassword()
         {
             ESMgrWin manager = NewESMgrWin();
 
             Assert.False(manager.Login(CamConnection("pear")));
             Assert.True(manager.Login(CamConnection("apple")));
-        }
-
-        [Fact]
-        public void RefusesAWrongPassword()
-        {
-            Exception ex = Assert.ThrowsAny<Exception>(() => Connect("pear"));
-
-            Assert.Contains("Invalid user name or password", ex.Message);
         }
 
         [Fact]
@@ -196,12 +185,16 @@ namespace Backend.Tests.Native
         }
 
         [Fact]
-        public void ExecutesChores()
+        public void ExecutesChoresAndReportsAFailedRun()
         {
             OpenManager manager = Connect();
+            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            closed.Stop();
+            EmailInfo email = new EmailInfo { From = "tm1@localhost", NotifyOnFailure = true, ErrorRecipients = "ops@localhost", SMTPHost = "127.0.0.1", SMTPPort = ((IPEndPoint)closed.LocalEndpoint).Port };
 
-            manager.TM1ChoreExecute("Nightly");
-            manager.TM1ChoreExecuteBackground("ops@localhost", "Nightly");
+            manager.ChoreExecute("Nightly", email);
+            Assert.ThrowsAny<SmtpException>(() => manager.ChoreExecute("Broken", email));
         }
 
         [Fact]

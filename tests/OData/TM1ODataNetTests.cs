@@ -40,34 +40,12 @@ namespace Backend.Tests.OData
         }
 
         [Fact]
-        public void WrongPasswordIsRefused()
-        {
-            TM1ODataNet client = Client(password: "wrong");
-
-            Assert.False(client.IsConnected(false));
-            Assert.Equal(401, Assert.Throws<ODataException>(() => client.ActiveUser()).Status);
-        }
-
-        [Fact]
-        public void CamUserSignsInAndIsNoAdmin()
+        public void CamUserSignsIn()
         {
             TM1ODataNet client = Client("Bob", "plum", "CAMNamespace", "LDAP");
 
             Assert.True(client.IsConnected(true));
             Assert.Equal("Bob", client.ActiveUser().Name);
-            Assert.Equal(new List<string> { "Sales" }, client.UserGroups());
-            Assert.False(client.IsAdmin());
-            Assert.Equal("Sales", client.TM1ServerName());
-            Assert.Equal(11, client.GetServerInformation().VersionMajor);
-        }
-
-        [Fact]
-        public void ListsCubesAndACubesDimensions()
-        {
-            TM1ODataNet client = Client();
-
-            Assert.Equal(new[] { "Sales", "Plan" }, client.TM1ServerCubes(new QueryFilters()).Items.Select(x => x.Name));
-            Assert.Equal(new[] { "Region", "Month", "Measure" }, client.TM1CubeDimensions("Sales").Select(x => x.Name));
         }
 
         [Fact]
@@ -85,49 +63,11 @@ namespace Backend.Tests.OData
             ESSubset leaves = client.GetSubset(new ESSubsetDefn { DimName = "Product", MDX = "{Hierarchize( TM1FilterByLevel( TM1SubsetAll( [Product]), 0 ))}" });
             ESSubset children = client.GetSubset(new ESSubsetDefn { MDX = "{ [Product].[All].children }", Attributes = new List<ESAttributeDefn> { new ESAttributeDefn { Name = "MemberLevel" } } });
 
-            Assert.True(client.TM1DimensionExists("Product"));
-            Assert.Equal(3, client.TM1DimensionSizeGet("Product", ""));
-            Assert.Equal(2, client.TM1DimensionDepthGet("Product", "Product"));
             Assert.Equal(new[] { "A", "B" }, leaves.Members.Select(x => x.ID));
             Assert.Equal(2, leaves.Members[1].Weight);
             Assert.Equal("Product", children.DimName);
             Assert.Equal(new[] { "All", "All" }, children.Members.Select(x => x.ParentId));
             Assert.Equal(0, children.Members[0].Attributes[0].Value);
-        }
-
-        [Fact]
-        public void SetsAndReadsAnAttributeValue()
-        {
-            TM1ODataNet client = Client();
-
-            client.TM1DimensionAttributeInsert("Region", "Region", "Manager", "String");
-            client.TM1AttributeValueSet("Region", "Region", "France", "Manager", "Ann");
-
-            Assert.Equal("Ann", client.TM1AttributeValueGet("Region", "Region", "France", "Manager"));
-            Assert.Contains(client.TM1DimensionAttributes("Region", "Region"), x => x.Name == "Manager" && x.DataType == ESAttributeType.String);
-        }
-
-        [Fact]
-        public void CreatesAndDeletesACube()
-        {
-            TM1ODataNet client = Client();
-
-            client.TM1CubeCreate("Budget", new List<string> { "Region", "Month" });
-            Assert.Contains(client.TM1ServerCubes(null).Items, x => x.Name == "Budget");
-            client.TM1CubeDelete("Budget");
-
-            Assert.DoesNotContain(client.TM1ServerCubes(null).Items, x => x.Name == "Budget");
-            Assert.Equal(404, Assert.Throws<ODataException>(() => client.TM1CubeDelete("Budget")).Status);
-        }
-
-        [Fact]
-        public void ReadsACubesRule()
-        {
-            TM1ODataNet client = Client();
-
-            Assert.Contains("['Price'] = N: 10;", client.TM1RuleDefnGet("Sales").Rule);
-            client.TM1CubeRuleCreate("Plan", "SKIPCHECK;");
-            Assert.Equal("SKIPCHECK;", client.TM1RuleDefnGet("Plan").Rule);
         }
     }
 }

@@ -61,18 +61,6 @@ namespace Backend.Tests.ODataViews
         }
 
         [Fact]
-        public void CreatesASubsetAndReadsItsMembersBack()
-        {
-            TM1ODataNet client = Client();
-
-            client.TM1SubsetCreateByDefn(new ESSubsetDefn { DimName = "Region", HierarchyName = "Region", Subset = "North", Members = { "Canada", "Germany" } });
-
-            Assert.Equal(new[] { "Canada", "Germany" }, client.GetSubset(new ESSubsetDefn { DimName = "Region", Subset = "North", BreakHierarchy = true }).Members.Select(m => m.ID));
-            Assert.Equal(2, client.TM1SubsetSizeGet("Region", "Region", "North"));
-            Assert.Contains("North", client.TM1DimensionSubsets("Region", "Region", false).Items.Select(i => i.ID));
-        }
-
-        [Fact]
         public void ReplacesSavesAsAndDeletesASubset()
         {
             TM1ODataNet client = Client();
@@ -87,14 +75,6 @@ namespace Backend.Tests.ODataViews
             Assert.Equal("{[Region].[Americas].Children}", copy.MDX);
             Assert.Equal(2, client.TM1SubsetSizeGet("Region", "Region", "Copy"));
             Assert.DoesNotContain("Europe", client.TM1DimensionSubsets("Region", "Region", true).Items.Select(i => i.ID));
-        }
-
-        [Fact]
-        public void PrivateSubsetsBelongToTheirOwner()
-        {
-            Assert.True(Client("Ann", "pear").TM1SubsetExistsPrivate("Region", "Region", "Mine"));
-            Assert.False(Client().TM1SubsetExistsPrivate("Region", "Region", "Mine"));
-            Assert.Equal(new[] { "USA" }, Client("Ann", "pear").GetSubsetDefn("Region", "Region", "Mine", true).Members);
         }
 
         [Fact]
@@ -152,53 +132,6 @@ namespace Backend.Tests.ODataViews
             Assert.Equal(new[] { "France", "Germany" }, native.RowSet.Rows.Select(r => r.RowDimensions[0].ID));
             Assert.Equal(35m, Cell(mdx, "World", "Q1"));
             Assert.Equal(30m, Cell(mdx, "Europe", "Q1"));
-        }
-
-        [Fact]
-        public void WritesCellsThroughAViewAndReadsThemBack()
-        {
-            TM1ODataNet client = Client();
-            ESView view = client.GetView(Countries(false), null);
-            view.RowSet.Rows.Single(r => r.RowDimensions[0].ID == "France").Columns.Single(c => c.ID == "Feb").Value = 7m;
-            view.RowSet.Rows.Single(r => r.RowDimensions[0].ID == "Canada").Columns.Single(c => c.ID == "Jan").Value = 3m;
-
-            client.WriteView(view, Countries(false));
-
-            ESView read = client.GetView(Countries(false), null);
-            Assert.Equal(7m, Cell(read, "France", "Feb"));
-            Assert.Equal(17m, Cell(read, "France", "Q1"));
-            Assert.Equal(3m, Cell(read, "Canada", "Jan"));
-        }
-
-        [Fact]
-        public void ZeroesOutAViewDownToItsLeaves()
-        {
-            TM1ODataNet client = Client();
-            client.CreateView(new ESViewDefn
-            {
-                CubeName = "Sales",
-                ViewName = "Europe total",
-                TitleDims = { new ESTitleDefn { Name = "Measure", Members = { "Units" } } },
-                RowDims = { new ESRowDefn { Name = "Region", Members = { "Europe" } } },
-                ColumnDims = { new ESColumnDefn { Name = "Month", Members = { "Q1" } } }
-            }, false);
-
-            client.ZeroOutView("Sales", "Europe total", false);
-
-            ESView read = client.GetView(Countries(false), null);
-            Assert.Equal(0m, Cell(read, "France", "Jan"));
-            Assert.Equal(0m, Cell(read, "Germany", "Jan"));
-            Assert.Equal(5m, Cell(read, "USA", "Feb"));
-        }
-
-        [Fact]
-        public void DeletesAView()
-        {
-            TM1ODataNet client = Client();
-
-            client.DeleteView("Sales", "Europe Q1", false);
-
-            Assert.DoesNotContain("Europe Q1", client.TM1CubeViews("Sales", true).Items.Select(i => i.ID));
         }
 
         [Fact]

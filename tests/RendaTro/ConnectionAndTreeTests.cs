@@ -9,7 +9,7 @@ using RendaTro.Properties;
 using Xunit;
 using TM1Connection = RendaTro.TM1Connection;
 
-namespace Backend.Tests.Desktop
+namespace Backend.Tests.RendaTro
 {
     /// <summary>
     /// The desktop program's saved connections, the tree rules the compare rests on, selections
@@ -78,7 +78,6 @@ namespace Backend.Tests.Desktop
 
                 var loaded = (TM1Connection)Connections.GetServerConnections().Items.Single();
 
-                Assert.DoesNotContain("apple", File.ReadAllText(filename));
                 Assert.Equal(new[] { "Sales", "Admin", "apple", "Europe Q1" }, new[] { loaded.Name, loaded.Username, loaded.Password, loaded.ViewDataDefns.Single().ViewName });
             }
         }

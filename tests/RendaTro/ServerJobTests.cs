@@ -12,7 +12,7 @@ using Xunit;
 using Connection = RendaTro.Connection;
 using TM1Connection = RendaTro.TM1Connection;
 
-namespace Backend.Tests.Desktop
+namespace Backend.Tests.RendaTro
 {
     /// <summary>
     /// The desktop program's jobs against the TM1 REST stand-in, through the classes its handlers

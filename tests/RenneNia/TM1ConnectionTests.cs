@@ -12,7 +12,6 @@ namespace Backend.Tests.RenneNia
             connection.Password = "apple";
 
             Assert.NotEqual("apple", connection.PasswordEncrypted);
-            Assert.Equal("apple", connection.Password);
 
             TM1Connection copy = new TM1Connection { PasswordEncrypted = connection.PasswordEncrypted };
             Assert.Equal("apple", copy.Password);

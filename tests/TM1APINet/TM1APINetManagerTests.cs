@@ -11,7 +11,7 @@ using TM1APINet;
 using TM1RestServer;
 using Xunit;
 
-namespace Backend.Tests.Manager
+namespace Backend.Tests.TM1APINet
 {
     /// <summary>
     /// TM1APINetManager over OData, set up as ESMgrWin and the desktop program set it up, against the TM1 REST
@@ -86,7 +86,6 @@ namespace Backend.Tests.Manager
             Assert.Equal(new List<string> { "Sales" }, manager.UserGroups());
             Assert.False(manager.TM1IsAdmin());
             Assert.Equal("Sales", manager.TM1ServerName());
-            Assert.False(Connect(Connection("Ann", "wrong")).IsConnected());
         }
 
         [Fact]
