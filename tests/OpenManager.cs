@@ -17,6 +17,22 @@ namespace Backend.Tests
         {
         }
 
+        /// <summary>
+        /// Config, language, logger and cache, then Initialize, in the callers' order.
+        /// </summary>
+        public static OpenManager Create(TM1Connection connection)
+        {
+            ConfigNet config = new ConfigNet(new ESConfig { TM1Connection = connection, LanguagePath = AppDomain.CurrentDomain.BaseDirectory });
+            LanguageNet language = new LanguageNet(config.GetESConfig().LanguagePath, "Language", "en");
+            LoggerNet logger = new LoggerNet(language);
+            logger.Initialize(config);
+            DataCacheNet cache = new DataCacheNet(language, logger);
+            cache.Initialize(config, "Default");
+            OpenManager manager = new OpenManager(language, logger);
+            manager.Initialize(config, cache, "Default");
+            return manager;
+        }
+
         public void CubeCreate(string name, params string[] dimensions) => TM1CubeCreate(name, dimensions);
 
         public void CubeDelete(string name) => TM1CubeDelete(name);

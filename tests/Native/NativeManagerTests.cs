@@ -9,7 +9,6 @@ using System.Reflection;
 using System.Text;
 using ESManager;
 using ESObjects;
-using EvviTix.ES.Managed;
 using RenneNia;
 using TM1APINet;
 using Xunit;
@@ -56,20 +55,11 @@ namespace Backend.Tests.Native
         }
 
         /// <summary>
-        /// Config, language, logger and cache, then Initialize, in the callers' order.
+        /// The manager set up for the native library, as its callers do.
         /// </summary>
         private static OpenManager Create()
         {
-            TM1Connection connection = new TM1Connection { ConnectionType = "TM1API", AdminHost = "localhost", TM1Server = "SData", CertFile = CertFile, CertID = "tm1adminserver" };
-            ConfigNet config = new ConfigNet(new ESConfig { TM1Connection = connection, LanguagePath = AppDomain.CurrentDomain.BaseDirectory });
-            LanguageNet language = new LanguageNet(config.GetESConfig().LanguagePath, "Language", "en");
-            LoggerNet logger = new LoggerNet(language);
-            logger.Initialize(config);
-            DataCacheNet cache = new DataCacheNet(language, logger);
-            cache.Initialize(config, "Default");
-            OpenManager manager = new OpenManager(language, logger);
-            manager.Initialize(config, cache, "Default");
-            return manager;
+            return OpenManager.Create(new TM1Connection { ConnectionType = "TM1API", AdminHost = "localhost", TM1Server = "SData", CertFile = CertFile, CertID = "tm1adminserver" });
         }
 
         private static OpenManager Connect()

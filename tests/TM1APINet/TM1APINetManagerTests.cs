@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using ESObjects;
 using EvviTix.ES;
-using EvviTix.ES.Managed;
 using RenneNia;
 using TM1APINet;
 using TM1RestServer;
@@ -43,18 +42,11 @@ namespace Backend.Tests.TM1APINet
         }
 
         /// <summary>
-        /// Config, language, logger and cache, then Initialize and ConnectBasic, in the callers' order.
+        /// The manager set up as its callers do, then ConnectBasic.
         /// </summary>
         private OpenManager Connect(TM1Connection connection)
         {
-            ConfigNet config = new ConfigNet(new ESConfig { TM1Connection = connection, LanguagePath = AppDomain.CurrentDomain.BaseDirectory });
-            LanguageNet language = new LanguageNet(config.GetESConfig().LanguagePath, "Language", "en");
-            LoggerNet logger = new LoggerNet(language);
-            logger.Initialize(config);
-            DataCacheNet cache = new DataCacheNet(language, logger);
-            cache.Initialize(config, "Default");
-            OpenManager manager = new OpenManager(language, logger);
-            manager.Initialize(config, cache, "Default");
+            OpenManager manager = OpenManager.Create(connection);
             manager.ConnectBasic(connection);
             _managers.Add(manager);
             return manager;
