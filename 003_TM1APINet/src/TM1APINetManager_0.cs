@@ -1030,7 +1030,7 @@ namespace TM1APINet
                 if (hPool != IntPtr.Zero && hServer != IntPtr.Zero)
                 {
                     hResult = _dllTM1SystemServerDisconnect(hPool, hServer);
-                    hServer = IntPtr.Zero;
+                    this.hServer = IntPtr.Zero;
                     bReturn = TM1ValBoolGet(hResult);
                 }
             }
@@ -1344,6 +1344,9 @@ namespace TM1APINet
 
         public void Disconnect()
         {
+            // On the native path the server session ends as well.
+            if (!_use_OData)
+                TM1SystemServerDisconnect(hConnectPool, hServer);
             _oDataNet.Disconnect();
         }
 

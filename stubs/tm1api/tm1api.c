@@ -190,15 +190,21 @@ static void add(Obj *p, Obj *o, Obj *before)
     }
 }
 
-static void drop(Obj *o)
+/* Takes o out of p's list; true when it was there. */
+static int unlist(Obj *p, Obj *o)
 {
-    Obj *p = o->parent;
     for (int i = 0; p && i < p->nkid; i++)
         if (p->kid[i] == o)
         {
             memmove(p->kid + i, p->kid + i + 1, (--p->nkid - i) * sizeof *p->kid);
-            break;
+            return 1;
         }
+    return 0;
+}
+
+static void drop(Obj *o)
+{
+    unlist(o->parent, o);
     o->reg = 0;
 }
 
@@ -487,6 +493,13 @@ static H login(H pool, H hName, H hArgs, int passport)
 H TM1SystemServerConnectWithCAMNamespace(H pool, H hName, H hArgs) { return login(pool, hName, hArgs, 0); }
 H TM1SystemServerConnectWithCAMPassport(H pool, H hName, H hArgs) { return login(pool, hName, hArgs, 1); }
 uint64_t TM1ErrorSystemServerClientAlreadyConnected(void) { return ERR_ALREADY_CONNECTED; }
+
+/* Ends the user's login to the server; false when there was none. */
+H TM1SystemServerDisconnect(H pool, H hServer)
+{
+    Val *u = owner(pool);
+    return vint(pool, VT_BOOL, u && obj(hServer) && unlist(u->obj, obj(hServer)));
+}
 
 H TM1SystemServerHandle(H user, const char *name)
 {

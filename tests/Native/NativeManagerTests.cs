@@ -142,11 +142,14 @@ namespace Backend.Tests.Native
         }
 
         [Fact]
-        public void ESMgrWinLogsInAfterAWrongPassword()
+        public void ESMgrWinLogsInAfterAWrongPasswordAndLogsOut()
         {
             ESMgrWin manager = NewESMgrWin();
 
             Assert.False(manager.Login(CamConnection("pear")));
+            Assert.True(manager.Login(CamConnection("apple")));
+            manager.Disconnect();
+            Assert.False(manager.IsConnected());
             Assert.True(manager.Login(CamConnection("apple")));
         }
 
