@@ -114,7 +114,11 @@ namespace RenneNia
                         // catch leaves the name empty.
                         if (i + 1 <= st.FrameCount)
                         {
-                            System.Diagnostics.StackFrame previousStackFrame = st.GetFrame(i + 1);
+                            int j = i + 1;
+                            while (j < st.FrameCount && st.GetFrame(j).GetMethod() is System.Reflection.ConstructorInfo
+                                && st.GetFrame(j).GetMethod().DeclaringType == typeof(Error))
+                                j++;
+                            System.Diagnostics.StackFrame previousStackFrame = st.GetFrame(j);
                             System.Reflection.MethodBase previousMethod = previousStackFrame.GetMethod();
                             methodName = previousMethod.ReflectedType + "." + previousMethod.Name;
                         }
