@@ -258,7 +258,7 @@ namespace RenneNia
             //other handle placeholders
             IntPtr hInputReadTmpPipe = IntPtr.Zero;
             // Write ends handed to the child as stdout and stderr; the parent's copies are closed
-            // only in the finally block.
+            // once the child has been created.
             IntPtr hOutputWritePipe = IntPtr.Zero;
             IntPtr hErrorWritePipe = IntPtr.Zero;
 
@@ -325,6 +325,14 @@ namespace RenneNia
                 if (!retVal)
                     throw new Exception(GetDescriptiveError("Unable to start process", processStartInfo));
 
+                if (processStartInfo.EnableIOPipes)
+                {
+                    WindowsAPI.CloseHandle(hOutputWritePipe);
+                    hOutputWritePipe = IntPtr.Zero;
+                    WindowsAPI.CloseHandle(hErrorWritePipe);
+                    hErrorWritePipe = IntPtr.Zero;
+                }
+
                 // Timeout is cast to uint, so a value of -1 becomes INFINITE. The wait runs before
                 // the pipes are read, so a child that fills its 4096-byte pipe buffer can block
                 // until the timeout expires.
@@ -347,8 +355,8 @@ namespace RenneNia
                     {
                         while (true)
                         {
-                            // Blocks while the write end is open; the parent still holds
-                            // hOutputWritePipe, so end-of-file is not signalled.
+                            // Blocks while the child still holds the write end open; end-of-file
+                            // is signalled once the child has closed it.
                             retVal = WindowsAPI.ReadFile(hStdOutPipe, s_data, size, out s_read, null);
 
                             // A multi-byte UTF-8 character split across two reads is decoded
