@@ -96,10 +96,11 @@ namespace RenneNia
                         //check for the string contains the value wrt to format
                         if (!String.IsNullOrEmpty(format) && !format.Contains(oValue.ToString()))
                             return oValue.ToString();                    
+                        boolValue = String.IsNullOrEmpty(format) ? StringToBooleanDefault(oValue.ToString()) : format.Split(',')[0] == oValue.ToString();
                     }
 
-                    // Strings, and any type not matched above, keep boolValue false, so those
-                    // are written as the false value.
+                    // A string is true when it is the format's first word or, with no format, a
+                    // true-like text; any type not matched above keeps boolValue false.
                     if (tm1Type == "string")
                         return FormatBoolean(format, boolValue);                        
                     else                                            
@@ -141,7 +142,11 @@ namespace RenneNia
                     //if the output value un the json is boolean or numeric and the style is defaulted
                     //without a known back end dimension type, just send the value back.        
                     if (tm1Type == "numeric")
+                    {
+                        if (oValue.GetType() == typeof(bool))
+                            return (bool)oValue ? 1 : 0;
                         return ParseNumericOrThrow(oValue.ToString());
+                    }
                     else
                         return oValue.ToString();
             }            
@@ -272,8 +277,8 @@ namespace RenneNia
                         {
                             bool outBoolean = false;
                             // Only "true" or "false" text reaches the bool path; other text goes
-                            // to ConvertToWritebackValue as a string and, unless the format
-                            // contains it, is written as false.
+                            // to ConvertToWritebackValue as a string and is mapped through the
+                            // format there.
                             if (Boolean.TryParse(strValue, out outBoolean))
                             {
                                 booloutput = outBoolean;
@@ -321,6 +326,9 @@ namespace RenneNia
                         #region writeback conversion
                         if(writebackMode)
                         {
+                            DateTime wbDate;
+                            if (String.IsNullOrEmpty(writebackFormatType) && tm1Type == "numeric" && DateTime.TryParse(strValue, out wbDate))
+                                return wbDate.ToOADate();
                             return ConvertToWritebackValue(strValue, tm1Type, writebackFormatType, writebackFormat);
                         }
                         #endregion writeback conversion

@@ -19,6 +19,9 @@ namespace Backend.Tests.RenneNia
         public void WritesColumnValuesBackInTheStoredForm()
         {
             Assert.Equal("Yes", MappingUtils.GetFormattedValue("true", "bool", "string", null, null, "Yes,No", "bool", "Active", true));
+            Assert.Equal("Yes", MappingUtils.GetFormattedValue("Yes", "bool", "string", null, null, "Yes,No", "bool", "Active", true));
+            Assert.Equal(1, MappingUtils.GetFormattedValue("true", "bool", "numeric", null, null, null, null, "Active", true));
+            Assert.Equal(45293.0, MappingUtils.GetFormattedValue("2024-01-02", "date", "numeric", null, null, null, null, "Day", true));
             Assert.Equal(1, MappingUtils.GetFormattedValue("1", "string", "numeric", null, "bool", null, null, "Active", true));
             Assert.Equal(1, MappingUtils.GetFormattedValue("true", "bool", "numeric", null, null, null, "bool", "Active", true));
             Assert.Equal(45293.0, MappingUtils.GetFormattedValue("2024-01-02", "string", "numeric", null, "date", null, null, "Day", true));
