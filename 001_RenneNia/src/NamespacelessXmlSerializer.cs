@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
@@ -42,6 +43,13 @@ namespace RenneNia
         //Cache the empty namespaces. 
         private static readonly XmlSerializerNamespaces _customNamespace;
         private static readonly XmlWriterSettings _xmlSettings;
+        private static readonly ConcurrentDictionary<System.Tuple<System.Type, string>, XmlSerializer> _serializers =
+            new ConcurrentDictionary<System.Tuple<System.Type, string>, XmlSerializer>();
+
+        private static XmlSerializer GetSerializer(System.Type type, string root, XmlRootAttribute xRoot)
+        {
+            return _serializers.GetOrAdd(System.Tuple.Create(type, root ?? ""), k => new XmlSerializer(type, xRoot));
+        }
 
         static NamespacelessXmlSerializer()
         {
@@ -72,7 +80,7 @@ namespace RenneNia
             if (!string.IsNullOrEmpty(root))
                 xRoot = new XmlRootAttribute(root);
 
-            var serializer = new XmlSerializer(type, xRoot);
+            var serializer = GetSerializer(type, root, xRoot);
 
             return serializer.Deserialize(new NamespaceIgnorantXmlTextReader(new StreamReader(stream)));
         }
@@ -84,7 +92,7 @@ namespace RenneNia
             if (!string.IsNullOrEmpty(root))
                 xRoot = new XmlRootAttribute(root);
 
-            var serializer = new XmlSerializer(type, xRoot);
+            var serializer = GetSerializer(type, root, xRoot);
 
             return serializer.Deserialize(xmlReader);
         }
