@@ -37,8 +37,8 @@ namespace RenneNia
         {
             get
             {
-                // A setter marks the list dirty and the next get rebuilds it; each rebuild adds
-                // Parameter entries again without clearing the existing ones.
+                // The MethodParams setter marks the list dirty and the next get rebuilds it; each
+                // rebuild replaces the existing Parameter entries.
                 if (_dirty)
                     ProcessParameterInfos();
                 return _methodParams;
@@ -68,7 +68,7 @@ namespace RenneNia
             set
             {
                 _webParams = value;
-                _dirty = true;
+                _dirty = false;
             }
         }
 
@@ -99,6 +99,7 @@ namespace RenneNia
         private void ProcessParameterInfos()
         {
             _dirty = false;
+            this.Clear();
 
             _webParams = new object[_methodParams.Length];
             for (int i = 0; i < _methodParams.Length; i++)
@@ -113,7 +114,7 @@ namespace RenneNia
                 // missing value becomes an empty string.
                 if (i < _webInput.Length) param.ParamValue = _webInput[i];
 
-                if (param.ParamValue == null) param.ParamValue = _methodParams[i].DefaultValue;
+                if (param.ParamValue == null && !(_methodParams[i].DefaultValue is DBNull)) param.ParamValue = _methodParams[i].DefaultValue;
               
 
                 if (param.ParamValue == null) _webParams[i] = "";
@@ -142,6 +143,7 @@ namespace RenneNia
         private void ProcessParameterNames()
         {
             _dirty = false;
+            this.Clear();
 
             _webParams = new object[_paramNames.Length];
             for (int i = 0; i < _paramNames.Length; i++)

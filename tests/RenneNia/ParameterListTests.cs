@@ -33,6 +33,10 @@ namespace Backend.Tests.RenneNia
             Assert.Equal("rows", new StreamReader((Stream)list.WebParams[1]).ReadToEnd());
             Assert.Equal("all", list.WebParams[2]);
             Assert.Equal("System.Int32", list.FindParameter("count").ParamType);
+
+            list.MethodParams = parameters;
+            Assert.Equal(new object[] { "", "", "all" }, new ParameterList(parameters, new object[0]).WebParams);
+            Assert.Equal(3, list.Count);
         }
     }
 }
