@@ -72,7 +72,7 @@ namespace TM1APINet
                 hValEntry = TM1ValString(hWorkPool, sAppName);
 
                 // Traverse folders to get to proper one
-                string[] aFolders = sFolderPath.Split('/');
+                string[] aFolders = (sFolderPath ?? "").Split('/');
 
                 // Get our server folder + dil pointer to entry prop
                 // And we need to find this guy -- it's list of folders on this server
@@ -229,9 +229,8 @@ namespace TM1APINet
                                                         // do all the gets
                                                         iSize = (Int32)fi.Length;
                                                         creationDate = fi.CreationTime.ToString();
-                                                        // Modified is filled from the last access time, not
-                                                        // the last write time.
-                                                        modDate = fi.LastAccessTime.ToString();
+                                                        // Modified is filled from the last write time.
+                                                        modDate = fi.LastWriteTime.ToString();
 
                                                         // If IncludeContent, then get the data
                                                         if (IncludeContent)

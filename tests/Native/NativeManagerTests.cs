@@ -287,6 +287,7 @@ namespace Backend.Tests.Native
             Assert.Equal(new[] { "Q1", "Budget", "Site" }, reports.Children.Select(x => x.Name));
             Assert.Equal(new[] { "TM1Folder", "TM1External", "TM1URL" }, reports.Children.Select(x => x.ApplicationType));
             Assert.Equal("hello", Encoding.UTF8.GetString(Convert.FromBase64String(manager.TM1ApplicationDefnGet("Notes", "Reports/Q1", true).Data)));
+            Assert.Equal("Reports", manager.TM1ApplicationDefnGet("Reports", null, false).Name);
             manager.TM1ApplicationURLDelete("Reports", "Site");
             manager.TM1ApplicationFileDelete("Budget.xlsx", "Reports");
             Assert.Equal(new[] { "Q1" }, manager.TM1ServerApplications().Single(x => x.Name == "Reports").Children.Select(x => x.Name));
