@@ -408,10 +408,10 @@ namespace TM1APINet
                 if (hProperty == IntPtr.Zero)
                     throw new Exception("Attribute [" + sAttribName + "] was not found or could not be accessed.");
 
-                if (!TM1IsError(hProperty))
+                if (hValue != IntPtr.Zero && !TM1IsError(hValue))
                 {
-                    // hValue is still zero at this point, so only the read after the attribute
-                    // value call below decides the result.
+                    // hValue is still zero at this point, so this read is skipped and only the
+                    // read after the attribute value call below decides the result.
                     if (TM1ValType(hValue) == TM1ValTypeReal())
                         sResult = TM1ValRealGet(hValue).ToString();
                     else
