@@ -470,9 +470,11 @@ namespace TM1APINet
       catch (Exception ex)
       {
         // The error is only recorded when the caller passed a non-null Error. With a null one, the
-        // failure is swallowed silently.
+        // failure is raised through TM1ErrorException.
         if (errorInfo != null)
           errorInfo = new Error("W-ESAPI-DIM-0001", ex.Message, ex);
+        else
+          TM1ErrorException(ex.Message, true, ex);
       }
 
     }
@@ -499,7 +501,7 @@ namespace TM1APINet
       }
       catch (Exception ex)
       {
-        // Unlike attribute insert, a caller without an Error object gets the failure raised
+        // As with attribute insert, a caller without an Error object gets the failure raised
         // through TM1ErrorException.
         if (errorInfo != null)
           errorInfo = new Error("", ex.Message, ex);
@@ -674,6 +676,7 @@ namespace TM1APINet
             TM1BlobClose(pool, blobObj);
           }
         }
+        TM1ValPoolDestroy(pool);
         return returnBuffer;
       }
     }
@@ -800,13 +803,12 @@ namespace TM1APINet
         if (result == System.IntPtr.Zero || TM1IsError(result))
           throw new Exception("Process [" + processName + "] was not found or could not be accessed.");
 
-        // The count is taken from the process's chore list, but each handle below is fetched from
-        // the server-wide chore list at the same index.
+        // The count and each handle below are both taken from the process's chore list.
         int count = TM1ObjectListCountGet(pool, result, TM1ServerChores());
         for (int i = 0; i < count; i++)
         {
           // Native object lists are 1-based, hence i + 1.
-          choreObj = TM1ObjectListHandleByIndexGet(pool, hServer, TM1ServerChores(), i + 1);
+          choreObj = TM1ObjectListHandleByIndexGet(pool, result, TM1ServerChores(), i + 1);
           if (choreObj == System.IntPtr.Zero || TM1IsError(choreObj))
             throw new Exception("Chore [" + value + "] for process [" + processName + "] was not found or could not be accessed.");
 
