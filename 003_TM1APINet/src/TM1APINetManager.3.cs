@@ -197,7 +197,15 @@ namespace TM1APINet
                     //
                     // on success: return a TM1 object handle to the chore.  on failure: return
                     // an Error TM1 value handle (test with TM1ISERROR() function after call.)
-                    TM1ObjectRegister(hPool, hServer, hChore, choreName);
+                    IntPtr hRegistered = TM1ObjectRegister(hPool, hServer, hChore, choreName);
+                    if (TM1IsError(hRegistered) == true)
+                    {
+                        if (errorInfo != null)
+                            errorInfo = new Error("E-ESAPI-CHOR-0001", "Error occured while trying to register chore "
+                                + "[" + choreName + "]. Error received: " + TM1ValErrorString(hRegistered));
+
+                        return;
+                    }
 
                     // Activate chore after register
                     if (active == true)
@@ -491,7 +499,7 @@ namespace TM1APINet
                 {
                     // HasChildren is set from any view whose cube name matches the item ID,
                     // published or not.
-                    if (PublishedViews.Exists(x => x.CubeName.ToLower() == item.ID.ToLower()))
+                    if (PublishedViews.Exists(x => !string.IsNullOrEmpty(x.CubeName) && x.CubeName.ToLower() == item.ID.ToLower()))
                         item.HasChildren = true;
                 }
             }
@@ -756,7 +764,7 @@ namespace TM1APINet
                 // HasChildren is set when any subset, published or not, names this dimension.
                 if (PublishedSubsets != null)
                 {
-                    if (PublishedSubsets.Exists(x => x.DimName.ToLower() == listItem.Name.ToLower()))
+                    if (PublishedSubsets.Exists(x => !string.IsNullOrEmpty(x.DimName) && x.DimName.ToLower() == listItem.Name.ToLower()))
                         listItem.HasChildren = true;
                 }
             }
@@ -989,9 +997,9 @@ namespace TM1APINet
                                      string AttrName1, string AttrName2, string AttrName3,
                                      string AttrName4, string AttrName5)
         {
-            // Enum.Parse is case-sensitive and throws on a null, empty or unknown Sort value.
+            // Sort is parsed without case. A null, empty or unknown value gives the default direction.
             string MDX = "{Hierarchize( TM1FilterByLevel( {TM1DrillDownMember( { [" + MDXEscapeName(DimName) + "].[" + MDXEscapeName(MemberID) + "] }, All, Recursive )}, " + Level.ToString() + "))}";
-            return TM1DimensionMembersByMDX(DimName, HierarchyName, MDX, false, (ESSubsetSortDirection)Enum.Parse(typeof(ESSubsetSortDirection), Sort),
+            return TM1DimensionMembersByMDX(DimName, HierarchyName, MDX, false, ParseSortDirection(Sort),
                 new List<string> { AttrName1, AttrName2, AttrName3, AttrName4, AttrName5 }, false, false, false, false);
         }
 
@@ -1016,7 +1024,7 @@ namespace TM1APINet
             // members.
             string MDX = "{Hierarchize( TM1FilterByLevel( TM1SubsetAll( [" + MDXEscapeName(DimName) + "]), " + Level.ToString() + " ))}";
             return TM1DimensionMembersByMDX(DimName, HierarchyName, MDX, false,
-                (ESSubsetSortDirection)Enum.Parse(typeof(ESSubsetSortDirection), Sort),
+                ParseSortDirection(Sort),
                 new List<string> { AttrName1, AttrName2, AttrName3, AttrName4, AttrName5 },
             false, false, false, false);
         }
@@ -1042,7 +1050,7 @@ namespace TM1APINet
             // The attribute value is escaped for a double-quoted MDX string, and the names are
             // escaped for brackets.
             string MDX = "{ FILTER( TM1SubsetAll( [" + MDXEscapeName(DimName) + "] ), [" + MDXEscapeName(DimName) + "].[" + MDXEscapeName(AttrName) + "] = \"" + MDXEscapeString(AttrValue) + "\")}";
-            return TM1DimensionMembersByMDX(DimName, HierarchyName, MDX, BreakHierarchy, (ESSubsetSortDirection)Enum.Parse(typeof(ESSubsetSortDirection), Sort),
+            return TM1DimensionMembersByMDX(DimName, HierarchyName, MDX, BreakHierarchy, ParseSortDirection(Sort),
                 new List<string> { AttrName1, AttrName2, AttrName3, AttrName4, AttrName5 }, false, false, false, false);
         }
 
@@ -1347,6 +1355,17 @@ namespace TM1APINet
             // A double quote is doubled so it stays inside the MDX string literal. For example,
             // a"b becomes a""b.
             return string.IsNullOrEmpty(value) ? value : value.Replace("\"", "\"\"");
+        }
+
+        /// <summary>
+        /// Parses a sort direction without case, giving the default direction for null, empty or unknown values.
+        /// </summary>
+        private static ESSubsetSortDirection ParseSortDirection(string Sort)
+        {
+            ESSubsetSortDirection Direction = default(ESSubsetSortDirection);
+            if (!string.IsNullOrEmpty(Sort) && !Enum.TryParse<ESSubsetSortDirection>(Sort, true, out Direction))
+                Direction = default(ESSubsetSortDirection);
+            return Direction;
         }
 
         #endregion ------------- DIMENSION ------------------ 

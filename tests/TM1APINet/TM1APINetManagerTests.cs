@@ -128,6 +128,7 @@ namespace Backend.Tests.TM1APINet
             OpenManager manager = Connect();
 
             Assert.Equal(new[] { "France", "Germany", "USA", "Canada" }, manager.TM1DimensionMembersByLevel("Region", "Region", 0, "None", null, null, null, null, null).Members.Select(x => x.ID));
+            Assert.Equal(new[] { "USA", "Germany", "France", "Canada" }, manager.TM1DimensionMembersByLevel("Region", "Region", 0, "desc", null, null, null, null, null).Members.Select(x => x.ID));
             Assert.Equal(new[] { "USA", "Canada" }, manager.TM1MemberChildren("Region", "Region", "Americas", "None", null, null, null, null, null).Members.Select(x => x.ID));
             Assert.Equal(new[] { "Jan", "Feb", "Mar" }, manager.TM1DimensionMembersByMDX("Month", "Month", "{[Month].[Q1].Children}").Members.Select(x => x.ID));
         }
