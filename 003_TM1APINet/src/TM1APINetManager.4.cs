@@ -718,7 +718,7 @@ namespace TM1APINet
             {
                 // We need to indentify URL's by the URL, since the type is the same as it is
                 // for a local document.
-                if ((string.IsNullOrEmpty(esAppItem.URL) || !esAppItem.URL.ToLower().StartsWith("http://")) && !esAppItem.URL.ToLower().StartsWith("https://"))
+                if (string.IsNullOrEmpty(esAppItem.URL) || (!esAppItem.URL.ToLower().StartsWith("http://") && !esAppItem.URL.ToLower().StartsWith("https://")))
                     esAppItem.ApplicationTypeEnum = ESObjects.ESApplicationType.TM1External;
                 else
                     esAppItem.ApplicationTypeEnum = ESObjects.ESApplicationType.TM1URL;
