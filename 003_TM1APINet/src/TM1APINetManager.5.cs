@@ -126,11 +126,11 @@ namespace TM1APINet
 
 
                 IntPtr hTempPool = TM1ValPoolCreate();
-                for (int j = startCol + 1; j <= nCols; j++) // row start
+                for (int i = 1; i <= p; i++) //col start
                 {
-                    for (int i = 1; i <= p; i++) //col start
+                    for (int j = startCol + 1; j <= nCols; j++) // row start
                     {
-                        hCurrentMember = aryObjectHandles[memberCount];
+                        hCurrentMember = aryObjectHandles[(j - startCol - 1) * p + (i - 1)];
                         if (hCurrentMember != IntPtr.Zero)
                         {
                             hCurrentAttr = TM1ObjectListHandleByNameGetFast(hPool, hCurrentMember, TM1ObjectAttributes(), aryElemNames[i - 1]);
@@ -523,7 +523,7 @@ namespace TM1APINet
                         //Prepare to pull all the dimension Attributes
                         if (Rows.esViewDefn != null)
                         {
-                            if (Rows.esViewDefn.RowDims.Count > 0)
+                            if (Rows.esViewDefn.RowDims.Count >= j)
                             {
                                 try
                                 {
@@ -675,7 +675,7 @@ namespace TM1APINet
                     // If the parent has a "Name" attribute, its value is used instead of the plain
                     // object name.
                     hAttribute = TM1ObjectListHandleByNameGet(hPool, hObject, TM1ObjectAttributes(), "Name");
-                    if (!TM1IsError(hAttribute)) bListExists = true;
+                    bListExists = !TM1IsError(hAttribute);
 
                     if (bListExists)
                     {
@@ -732,7 +732,7 @@ namespace TM1APINet
 
                 aryPropertyHandles = new IntPtr[aryObjectHandles.Length];
                 for (int i = 0; i < aryObjectHandles.Length; i++)
-                    TM1ValPoolGet(hPool, i);
+                    aryPropertyHandles[i] = TM1ValPoolGet(hPool, i);
             }
             finally
             {
@@ -884,7 +884,7 @@ namespace TM1APINet
                 for (int i = 0; i < aryObjectHandles.Length; i++)
                 {
                     for (int j = 0; j < aryListCounts[i]; j++)
-                        TM1ObjectListHandleByIndexGetFast(hListPool, aryObjectHandles[i], hList, j);
+                        TM1ObjectListHandleByIndexGetFast(hListPool, aryObjectHandles[i], hList, j + 1);
                 }
 
 
