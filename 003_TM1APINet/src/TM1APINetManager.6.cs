@@ -226,9 +226,9 @@ namespace TM1APINet
 					// index refers to the sorted list. It also replaces the caller's list on
 					// subsetDefn.
 					subsetDefn.Attributes = subsetDefn.Attributes.OrderBy(x => x.Name).ToList();
-					// Requesting a "parentid" column switches on both parent IDs and parents. This
-					// Name.ToLower call has no null check, unlike the checks further down.
-					options.IncludeParentID = subsetDefn.Attributes.Exists(p => p.Name.ToLower() == "parentid");
+					// Requesting a "parentid" column switches on both parent IDs and parents. Null
+					// names are skipped, as in the checks further down.
+					options.IncludeParentID = subsetDefn.Attributes.Exists(p => p.Name != null && p.Name.ToLower() == "parentid");
 					options.IncludeParents = options.IncludeParentID;
 
 					if (caption != string.Empty)
@@ -237,7 +237,7 @@ namespace TM1APINet
 						// ignoring case, the last match sets the index.
 						for (int i = 0; i < subsetDefn.Attributes.Count(); i++)
 						{
-							if (subsetDefn.Attributes[i].Name.ToLower() == caption.ToLower())
+							if (subsetDefn.Attributes[i].Name != null && subsetDefn.Attributes[i].Name.ToLower() == caption.ToLower())
 							{
 								isCaptionAttr = true;
 								options.CaptionAttributeIndex = i;
@@ -337,6 +337,8 @@ namespace TM1APINet
 					for (int i = 0; i < nPoolCount; i++) attrHandle[i] = TM1ValPoolGet(hAttPool, i);
 
 					options.AttributeNameList = TM1GetStringProperty(attrHandle, TM1ObjectName());
+					TM1ValPoolDestroy(hTypePool);
+					hTypePool = IntPtr.Zero;
 					hTypePool = TM1GetPropertyPool(attrHandle, TM1AttributeType());
 					options.AttributeTypeList = new ESAttributeType[nPoolCount];
 					for (int i = 0; i < nPoolCount; i++)
@@ -402,6 +404,7 @@ namespace TM1APINet
 				TM1ValPoolDestroy(hTypePoolValue);
 				TM1ValPoolDestroy(hAttPool);
 				TM1ValPoolDestroy(hPool);
+				if (hTypePool != IntPtr.Zero) TM1ValPoolDestroy(hTypePool);
 			}
 		}
 
