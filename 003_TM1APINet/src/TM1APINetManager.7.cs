@@ -188,7 +188,7 @@ namespace TM1APINet
                                 // back to the member ID.
                                 if (idx == options.CaptionAttributeIndex)
                                 {
-                                    if (string.IsNullOrEmpty(attribute.Value.ToString()))
+                                    if (string.IsNullOrEmpty(Convert.ToString(attribute.Value)))
                                         member.Name = member.ID;
                                     else
                                         member.Name = attribute.Value.ToString();
