@@ -636,8 +636,8 @@ namespace TM1APINet
                 // A zero handle returns an empty string, never null.
                 if (hTM1Val != IntPtr.Zero)
                 {
-                    // The returned pointer is read with the platform's default character width.
-                    unsafe { sString = System.Runtime.InteropServices.Marshal.PtrToStringAuto(_dllTM1ValStringGet(hPool.ToPointer(), hTM1Val.ToPointer())); }
+                    // The returned pointer is read as single-byte text.
+                    unsafe { sString = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(_dllTM1ValStringGet(hPool.ToPointer(), hTM1Val.ToPointer())); }
                 }
             }
             catch (Exception e)
@@ -654,8 +654,8 @@ namespace TM1APINet
             {
                 if (hTM1Val != IntPtr.Zero)
                 {
-                    // The wide call's result is read as single-byte text.
-                    unsafe { sString = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(_dllTM1ValStringGetW(hConnectUser.ToPointer(), hTM1Val.ToPointer())); }
+                    // The wide call's result is read as wide-character text.
+                    unsafe { sString = System.Runtime.InteropServices.Marshal.PtrToStringUni(_dllTM1ValStringGetW(hConnectUser.ToPointer(), hTM1Val.ToPointer())); }
                 }
             }
             catch (Exception e)
