@@ -333,7 +333,7 @@ namespace TM1APINet
         [DllImport("tm1api.dll", EntryPoint = "TM1ErrorCubeCellWriteStatusElementLocked")]
         private static extern UInt64 TM1ErrorCubeCellWriteStatusElementLocked();
 
-        [DllImport("tm1api.dll", EntryPoint = "TM1EntryPublishUrl()")]
+        [DllImport("tm1api.dll", EntryPoint = "TM1EntryPublishUrl")]
         private static extern IntPtr _dllTM1EntryPublishUrl();
 
         [DllImport("tm1api.dll", EntryPoint = "TM1FolderEntryAdd")]
@@ -896,13 +896,13 @@ namespace TM1APINet
 
 
         //used when encoding string passed to library to UTF-16
-        [DllImport("tm1api.dll", EntryPoint = "TM1ValStringW", CharSet = CharSet.Ansi)]
+        [DllImport("tm1api.dll", EntryPoint = "TM1ValStringW", CharSet = CharSet.Unicode)]
         private static extern unsafe void* _dllTM1ValStringW(void* hPool, string szString, UInt32 uiMaxSize);
 
         /// <summary>
         /// uiMaxSize plays the same role as in the other TM1ValString imports.
         /// </summary>
-        [DllImport("tm1api.dll", EntryPoint = "TM1ValStringEncryptW", CharSet = CharSet.Ansi)]
+        [DllImport("tm1api.dll", EntryPoint = "TM1ValStringEncryptW", CharSet = CharSet.Unicode)]
         private static extern unsafe void* _dllTM1ValStringEncryptW(void* hPool, string szString, UInt32 uiMaxSize);
 
         [DllImport("tm1api.dll", EntryPoint = "TM1ValErrorCode", CharSet = CharSet.Ansi)]
