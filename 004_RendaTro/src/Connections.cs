@@ -230,8 +230,8 @@ namespace RendaTro {
         private static Connections LoadServerConnections()
         {
             Connections connections = new Connections();
-            // A missing file or one that cannot be deserialized both give an empty Connections
-            // with a null Version.
+            // A missing file gives an empty Connections with a null Version; one that cannot be
+            // deserialized gives an empty Connections with the current version.
             if (File.Exists(_serverConnectionsFilename))
             {
                 using (FileStream fs = File.Open(_serverConnectionsFilename, FileMode.Open, FileAccess.Read))
@@ -246,6 +246,7 @@ namespace RendaTro {
                         // version of saved connections do not match the current version of the executable assembly
                         Log.WriteToErrorLog(ex);
                         connections = new Connections();
+                        connections.Version = typeof(Connections).Assembly.GetName().Version.ToString(2);
                     }
                 }
             }
@@ -259,11 +260,10 @@ namespace RendaTro {
         public static Connections GetServerConnections()
         {
             Connections serverConnections = LoadServerConnections();
-            // A null Version, from a missing or unreadable file, is treated as "0.0".
+            // A null Version, from a missing file, is treated as "0.0".
             Version version = new Version(serverConnections.Version ?? "0.0");
-            // Both parts must be below the limit, so for example 3.6 or 4.2 skip this branch and
-            // are decrypted as already encrypted; only versions such as 3.4 get re-saved.
-            if (version.Major < 4 && version.Minor < 5)
+            // Any version below 4.5, for example 3.6 or 4.2, gets re-saved.
+            if (version < new Version(4, 5))
             {
                 // From V4.5 on the version number allows only the password to be encrypted.  Older versions of connection get encrypted by saving them
                 SaveConnections(serverConnections);

@@ -83,6 +83,20 @@ namespace Backend.Tests.RendaTro
         }
 
         [Fact]
+        public void AnUnreadableConnectionsFileIsKept()
+        {
+            string filename = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\EvviTix\\RendaTro\\Connections.cfg";
+            using (new SavedFiles(filename))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(filename));
+                File.WriteAllText(filename, "not a connections file");
+
+                Assert.Empty(Connections.GetServerConnections().Items);
+                Assert.Equal("not a connections file", File.ReadAllText(filename));
+            }
+        }
+
+        [Fact]
         public void CompareResultFollowsTheSidesAnItemIsOn()
         {
             var root = new TreeItem(null, "All Objects", GroupType.Parent, ObjectType.AllObjects);
