@@ -110,7 +110,10 @@ namespace RendaTro
             catch { }
             finally
             {
-                _errorLogLocker.ReleaseWriterLock();
+                if (_errorLogLocker.IsWriterLockHeld)
+                {
+                    _errorLogLocker.ReleaseWriterLock();
+                }
             }
         }
 
@@ -124,7 +127,10 @@ namespace RendaTro
             catch { }
             finally
             {
-                _infoLogLocker.ReleaseWriterLock();
+                if (_infoLogLocker.IsWriterLockHeld)
+                {
+                    _infoLogLocker.ReleaseWriterLock();
+                }
             }
         }
 
@@ -234,7 +240,7 @@ namespace RendaTro
                     }
                     else if (_migrationLog.Length == 0)
                     {
-                        byte[] bStart = Encoding.Default.GetBytes(@"<MigrateItemEntries>" + Environment.NewLine);
+                        byte[] bStart = Encoding.Default.GetBytes(@"<MigrateItems>" + Environment.NewLine);
                         _migrationLog.Write(bStart, 0, bStart.Length);
                     }
                     // Continuation lines are indented to stay under the Message element.
@@ -262,7 +268,10 @@ namespace RendaTro
             catch { }
             finally
             {
-                _migrationLogLocker.ReleaseWriterLock();
+                if (_migrationLogLocker.IsWriterLockHeld)
+                {
+                    _migrationLogLocker.ReleaseWriterLock();
+                }
             }
         }
 

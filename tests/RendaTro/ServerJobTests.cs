@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Xml.Linq;
 using ESObjects;
 using Newtonsoft.Json.Linq;
 using RendaTro;
@@ -260,6 +261,19 @@ namespace Backend.Tests.RendaTro
             {
                 Assert.Equal(Content(source.GetCompareDefn(treeItem, args)), Content(destination.GetCompareDefn(treeItem, args)));
             }
+        }
+
+        [Fact]
+        public void MigrationLogIsWellFormedXml()
+        {
+            string file = Path.Combine(_folder, "Migration.xml");
+            var log = new Log();
+            log.InitMigrationLog(file);
+            log.WriteToMigrateLog("Copied [Measure]");
+            log.WriteToMigrateLog("Copied [Load Sales]");
+            log.CloseMigrationLog();
+
+            Assert.Equal(new[] { "Copied [Measure]", "Copied [Load Sales]" }, XDocument.Load(file).Root.Elements("MigrateItem").Select(x => (string)x.Element("Message")));
         }
 
         /// <summary>
