@@ -1036,9 +1036,8 @@ namespace RendaTro
                             "E-CMP-0001",
                             "Unable to connect to " + sourceServer.Name + ". " + Utils.GetExceptionMessage(exception),
                             exception);
-                        // The error travels back in Result with Cancel set. The finally block
+                        // The error travels back in Result. The finally block
                         // still disconnects whatever was connected.
-                        eargs.Cancel = true;
                         return;
                     }
                 }
@@ -1077,7 +1076,6 @@ namespace RendaTro
                             "E-CMP-0001",
                             "Unable to connect to " + destinationServer.Name + ". " + Utils.GetExceptionMessage(exception),
                             exception);
-                        eargs.Cancel = true;
                         return;
                     }
                 }
@@ -1184,7 +1182,7 @@ namespace RendaTro
             {
                 errorString = Utils.GetExceptionMessage(e.Error.InnerException);
             }
-            else if (e.Result is RenneNia.Error)
+            else if (e.Error == null && !e.Cancelled && e.Result is RenneNia.Error)
             {
                 errorString = ((RenneNia.Error)e.Result).Message;
             }
