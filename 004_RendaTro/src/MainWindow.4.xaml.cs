@@ -206,9 +206,9 @@ namespace RendaTro
                                                             where x.Name.StartsWith("}") && x.SourceServer != null && x.DestinationServer == null
                                                             select x;
 
-                            // The name list is built with ToList before the task starts. The query
-                            // is lazy, and the other task adds items to the same collection while
-                            // it runs, so the filter has to be fixed at this point.
+                            // The name list is built with ToList before the task runs. The query
+                            // is lazy, and the task changes items in the same collection, so the
+                            // filter has to be fixed at this point.
                             if (controlDimensionTreeItems.Count() > 0)
                             {
                                 var dimensionNameFilters = controlDimensionTreeItems.Select(x => { return x.Name; }).ToList<string>();
@@ -225,7 +225,7 @@ namespace RendaTro
                                 });
 
                                 dimensionTasks.Add(destinationTask);
-                                destinationTask.Start();
+                                destinationTask.RunSynchronously();
                             }
                         }
 
@@ -250,13 +250,13 @@ namespace RendaTro
                                 });
 
                                 dimensionTasks.Add(sourceTask);
-                                sourceTask.Start();
+                                sourceTask.RunSynchronously();
                             }
                         }
 
-                        // Both filtered loads run in parallel, one task per server. The
-                        // cube-dimension linking below needs the complete dimension list, so it
-                        // must wait until both tasks have finished.
+                        // Both filtered loads run one after the other, one task per server, as
+                        // they change the same tree. The cube-dimension linking below needs the
+                        // complete dimension list, so it must wait until both tasks have finished.
                         Task.WaitAll(dimensionTasks.ToArray());
                     }
                 }
