@@ -225,6 +225,12 @@ namespace RendaTro
                                 // its original name, so renaming does not leave a duplicate
                                 // behind.
                                 this._sourceConnection.ViewDataDefns.Remove(_sourceConnection.ViewDataDefns.Find(existingViewDataDefn => existingViewDataDefn.Name == existingViewDataName));
+                                TreeItem oldTreeItem = viewDatasTreeItem.FindChildTreeItemByName(existingViewDataName);
+
+                                if (oldTreeItem != null && oldTreeItem != createdTreeItem)
+                                {
+                                    viewDatasTreeItem.TreeItems.Remove(oldTreeItem);
+                                }
                             }
 
                             // The definition is always added to the source connection's list,
@@ -357,8 +363,8 @@ namespace RendaTro
             {
                 foreach (TreeItem treeItem in _clickedTreeItem.TreeItems)
                 {
-                    // CheckTreeItemAndAllChildren reads TreeItems without a null guard, so a cube
-                    // with no Views child would throw here.
+                    // Cubes without a Views node give null, and CheckTreeItemAndAllChildren
+                    // ignores null.
                     CheckTreeItemAndAllChildren(treeItem.FindChildTreeItemByName("Views"), true);
                     CheckTreeItemParentRecursive(treeItem);
                 }
@@ -407,11 +413,11 @@ namespace RendaTro
         }
 
         /// <summary>
-        /// Relies on _clickedTreeItem set by an earlier handler. It is not refreshed from the
-        /// sender here.
+        /// Resolves the clicked row from the sender and stores it in _clickedTreeItem.
         /// </summary>
         private void cxmnuUnCheckAll_Click(object sender, Telerik.Windows.RadRoutedEventArgs e)
         {
+            this._clickedTreeItem = GetClickedTreeItem(sender);
             CheckTreeItemAndAllChildren(this._clickedTreeItem, false);
             CheckTreeItemParentRecursive(this._clickedTreeItem);
         }
@@ -873,6 +879,11 @@ namespace RendaTro
         void CheckTreeItemAndAllChildren(TreeItem treeItem, bool value)
         {
             CheckTreeItem(treeItem, value);
+
+            if (treeItem == null)
+            {
+                return;
+            }
 
             foreach (TreeItem childTreeItem in treeItem.TreeItems)
             {
