@@ -141,9 +141,8 @@ namespace RendaTro
 				else if (compare.ObjectDefn != null)
 					definitionType = compare.ObjectDefn.GetType().Name;
 
-				// The type name decides where the node goes in the tree; an unknown name leaves
-				// nTI as the node from the previous definition, which is then bound to this
-				// definition below.
+				// The type name decides where the node goes in the tree; an unknown name clears
+				// nTI, so this definition is bound to no node below.
 				switch (definitionType)
 				{
 					case "CompareTM1ApplicationDefn":
@@ -408,6 +407,7 @@ namespace RendaTro
 							break;
 						}
 					default:
+						nTI = null;
 						break;
 				}
 
@@ -582,7 +582,15 @@ namespace RendaTro
 				// DialogResult is only read after ShowDialog returns, when the dialog has set it.
 				if (snapshotWindow.DialogResult.Value == true)
 				{
-					LoadSnapshot(_snapshotProfile.Filename);
+					try
+					{
+						LoadSnapshot(_snapshotProfile.Filename);
+					}
+					catch (Exception ex)
+					{
+						Log.WriteToErrorLog(ex);
+						MessageBox.Show(ex.Message);
+					}
 				}
 			}
 			finally
