@@ -160,6 +160,7 @@ namespace RendaTro
                                     if (new MessageBoxEx().Show(System.Windows.Forms.DialogResult.OK, "Apply to all View Data objects", warningMessage, "View Data Migrate", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning, out suppressWarnings) == System.Windows.Forms.DialogResult.Cancel)
                                     {
                                         this.DialogResult = false;
+                                        break;
                                     }
                                 }
                             }
@@ -178,6 +179,8 @@ namespace RendaTro
                             {
                                 _mainWindow.MigrationProfile.Migrate(_rootTreeItem, _toConnection == _mainWindow.SourceConnection, _toConnection, _fromConnection, false);
                             }
+                            else
+                                this.DialogResult = false;
                         }
                     }
 
@@ -347,8 +350,8 @@ namespace RendaTro
             MigrationPackageDirectoryTextBox.Text = _mainWindow.MigrationProfile.MigrationPackageDirectory;
             AppendDateTime.IsChecked = _mainWindow.MigrationProfile.AppendDateTime;
 
-            // Finish is disabled here for a direct migration to a snapshot target. Nothing in this
-            // window re-enables it.
+            // Finish is disabled here for a direct migration to a snapshot target. Choosing package
+            // output re-enables it.
             if(!_mainWindow.MigrationProfile.OutputToMigrationPackageFile && _toConnection is SnapshotConnection)
             {
                 FinishButton.IsEnabled = false;
@@ -561,6 +564,8 @@ namespace RendaTro
             MigrationPackageTabItem.Visibility = Visibility.Visible;
             BackButton.Visibility = Visibility.Visible;
             NextButton.Visibility = Visibility.Visible;
+            FinishButton.IsEnabled = true;
+            FinishButton.ToolTip = null;
         }
 
         private void MigrationPackageRadio_Unchecked(object sender, RoutedEventArgs e)
@@ -568,6 +573,11 @@ namespace RendaTro
             MigrationPackageTabItem.Visibility = Visibility.Collapsed;
             BackButton.Visibility = Visibility.Collapsed;
             NextButton.Visibility = Visibility.Collapsed;
+            if (_toConnection is SnapshotConnection)
+            {
+                FinishButton.IsEnabled = false;
+                FinishButton.ToolTip = "Cannot migrate to a snapshot connection";
+            }
         }
     }
 }
