@@ -125,7 +125,7 @@ namespace RendaTro
                 {
                     validVersion = false;
                 }
-                else if (toTM1Server.MinorVersion < Properties.Settings.Default.MigrateMinVersionMinor)
+                else if (toTM1Server.MajorVersion == Properties.Settings.Default.MigrateMinVersionMajor && toTM1Server.MinorVersion < Properties.Settings.Default.MigrateMinVersionMinor)
                 {
                     validVersion = false;
                 }
@@ -414,7 +414,7 @@ namespace RendaTro
                         BuildMigrationReport(args, ref document);
                         migrateReport.ContentTextBox.Document = document;
 
-                        _migrationItems.ToList<MigrationItem>().Clear();
+                        _migrationItems = new ConcurrentBag<MigrationItem>();
 
                         migrateReport.Owner = _mainWindow;
                         bool? isOkToContinue = migrateReport.ShowDialog();
@@ -660,6 +660,23 @@ namespace RendaTro
         }
 
         /// <summary>
+        /// Checks and records the key in one step under the lock, so only the first of several
+        /// parallel tasks gets true.
+        /// </summary>
+        private bool TryClaimObject(int hashCode)
+        {
+            lock (_objectsInProgressLock)
+            {
+                if (_objectsInProgress.ContainsKey(hashCode))
+                {
+                    return false;
+                }
+                _objectsInProgress[hashCode] = null;
+                return true;
+            }
+        }
+
+        /// <summary>
         /// The default hierarchy is the one whose name equals its dimension's name.
         /// </summary>
         private TreeItem FindDefaultHierarchyItem(TreeItem treeItem)
@@ -685,7 +702,7 @@ namespace RendaTro
             if (treeItem != null && !server.ObjectExistsOnServer(treeItem))
             {
                 int hashCode = treeItem.Reference.GetHashCode();
-                if (!IsObjectAdded(hashCode))
+                if (TryClaimObject(hashCode))
                 {
                     CompareDefn compareDefn = args.FromServer.GetCompareDefn(treeItem, args);
                     compareDefn.MigrateAction = args.MigrateAction;
@@ -763,11 +780,11 @@ namespace RendaTro
                     return;
                 }
 
-                // The key is recorded before the slow extraction work starts, so a task that
+                // The key is claimed before the slow extraction work starts, so a task that
                 // checks later skips this object.
-                lock (_objectsInProgressLock)
+                if (!TryClaimObject(hashCode))
                 {
-                    _objectsInProgress[hashCode] = null;
+                    return;
                 }
                 List<MigrationIssue> currentIssues = null;
                 List<KeyValuePair<string, string>> errorInfo = new List<KeyValuePair<string, string>>();
@@ -3222,7 +3239,9 @@ namespace RendaTro
                                 }
                                 else
                                 {
-                                    dependencyCompareDefn = memberMigrationItem.CompareDefn;
+                                    dependencyCompareDefn = new CompareDefn();
+                                    dependencyCompareDefn.ObjectDefn = memberMigrationItem.CompareDefn.ObjectDefn;
+                                    dependencyCompareDefn.TreeItem = memberMigrationItem.CompareDefn.TreeItem;
                                 }
 
                                 CompareTM1MemberDefns dependencyMemberDefns = (CompareTM1MemberDefns)dependencyCompareDefn.ObjectDefn;
