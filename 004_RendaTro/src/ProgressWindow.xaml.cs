@@ -70,11 +70,20 @@ namespace RendaTro
 
     public void Finish()
     {
-      this.Close();
+      OnUiThread(() => this.Close());
+    }
+
+    private void OnUiThread(Action action)
+    {
+      if (Dispatcher.CheckAccess())
+        action();
+      else
+        Dispatcher.Invoke(action);
     }
 
     public void NextStep(string status)
     {
+      OnUiThread(() => {
       lbProgress.SetValue(Run.TextProperty, status);
       double value = (double)pbProgress.GetValue(RadProgressBar.ValueProperty);
       // Advances one unit per step but stops at Maximum, so extra steps only change the status
@@ -83,30 +92,33 @@ namespace RendaTro
         pbProgress.SetValue(RadProgressBar.ValueProperty,
           (double)pbProgress.GetValue(RadProgressBar.ValueProperty) + 1.0
          );
+      });
     }
 
     public void SetCancelEnabled(bool value)
     {
-      CancelButton.IsEnabled = value;
+      OnUiThread(() => CancelButton.IsEnabled = value);
     }
 
     public void SetProgressBarSize(double size)
     {
-      pbProgress.SetValue(RadProgressBar.MaximumProperty, size);
+      OnUiThread(() => pbProgress.SetValue(RadProgressBar.MaximumProperty, size));
     }
 
     public void UpdateProgress(double progress)
     {
       // Values above Maximum are clamped; values below the bar's Minimum are passed through
       // unchanged.
+      OnUiThread(() => {
       if (progress > pbProgress.Maximum)
         progress = pbProgress.Maximum;
       pbProgress.SetValue(RadProgressBar.ValueProperty, progress);
+      });
     }
 
     public void UpdateStatus(string status)
     {
-      lbProgress.SetValue(Run.TextProperty, status);
+      OnUiThread(() => lbProgress.SetValue(Run.TextProperty, status));
     }
 
     public void UpdateStatus(string status, double progress)
