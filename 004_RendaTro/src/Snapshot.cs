@@ -394,9 +394,9 @@ namespace RendaTro
                     worker.ReportProgress(1, new ProgressInfo("Adding " + treeItem.GetDescriptiveName() + " from " + snapshotArgs.Server.Name + " to snapshot"));
 
                     // Get the source comparedefn for snapshot server
-                    if (treeItem.SourceServer.Name == snapshotArgs.Server.Name)
+                    if (treeItem.SourceServer != null && treeItem.SourceServer.Name == snapshotArgs.Server.Name)
                         compareDefn = treeItem.SourceCompareDefn;
-                    else if (treeItem.DestinationServer.Name == snapshotArgs.Server.Name)
+                    else if (treeItem.DestinationServer != null && treeItem.DestinationServer.Name == snapshotArgs.Server.Name)
                         compareDefn = treeItem.DestinationCompareDefn;
                 }
 
