@@ -307,7 +307,7 @@ namespace RendaTro
         {
             // A connection named "Prod" gives the name "Prod Snapshot". Any name typed earlier is
             // replaced.
-            SnapshotName.Text = ConnectionsComboBox.Text + " Snapshot";
+            SnapshotName.Text = ((ConnectionsComboBox.SelectedItem as Connection)?.Name ?? ConnectionsComboBox.Text) + " Snapshot";
         }
 
         private void LoadSettingsButton_Click(object sender, RoutedEventArgs e)
