@@ -115,6 +115,7 @@ namespace RendaTro
             if (_connection == null)
             {
                 System.Windows.MessageBox.Show("Please select a connection", "Connection");
+                return connected;
             }
             else if (_connection != null)
             {
@@ -1755,7 +1756,7 @@ namespace RendaTro
         {
             var process = TM1Server.ConvertToESProcessDefn(compareDefn.ObjectDefn as CompareTM1ProcessDefn);
             // For ODBC sources the password is read from the other server of this tree item. If
-            // that read fails, the password is sent empty.
+            // that read fails, the process is not patched and the error is passed on.
             if (process.Datasource != null && process.Datasource.Type == Datasourcetype.ODBC)
             {
                 //If ODBC do not overwrite the password
@@ -1776,6 +1777,7 @@ namespace RendaTro
                         }
                         catch
                         {
+                            throw;
                         }
                         finally
                         {
@@ -1996,9 +1998,9 @@ namespace RendaTro
         /// <param name="compareTM1ViewDefn"></param>
         public void DeleteViewDefn(CompareTM1ViewDefn compareTM1ViewDefn, ref RenneNia.Error errorInfo)
         {
-            // false is passed as the fourth argument here, while DeleteSubsetDefn passes the
-            // subset's Private flag in the same position.
-            _tm1ApiNetManager.TM1ViewDelete(compareTM1ViewDefn.CubeName, compareTM1ViewDefn.Name, ref errorInfo, false);
+            // The view's Private flag is passed as the fourth argument, as DeleteSubsetDefn does
+            // for subsets.
+            _tm1ApiNetManager.TM1ViewDelete(compareTM1ViewDefn.CubeName, compareTM1ViewDefn.Name, ref errorInfo, compareTM1ViewDefn.Private);
         }
 
         #endregion

@@ -205,6 +205,17 @@ namespace Backend.Tests.RendaTro
             Assert.Equal(new[] { "USA" }, ((CompareTM1SubsetDefn)server.GetCompareDefn(subset, new CompareArgs()).ObjectDefn).Members);
         }
 
+        [Fact]
+        public void DeletingAPrivateViewKeepsThePublicViewOfTheSameName()
+        {
+            TM1Server server = Connect(Connection(Host(model => ((JArray)model["Cubes"][0]["Views"]).Add(new JObject { ["Name"] = "Europe Q1", ["Private"] = true, ["Owner"] = "Admin", ["MDX"] = "SELECT {[Month].[Q1]} ON 0 FROM [Sales]" })), "Sales"));
+            var error = new global::RenneNia.Error();
+
+            server.DeleteViewDefn(new CompareTM1ViewDefn("Europe Q1", "Sales") { Private = true }, ref error);
+
+            Assert.Equal(new[] { "Europe Q1", "Units by Region" }, server.TM1APINetManager.TM1CubeViews("Sales", true, false, null).Items.Select(x => x.Name));
+        }
+
         /// <summary>
         /// The snapshot holds the definitions Snapshot.SaveItem collects with SnapshotArgs; the
         /// compare reads each side as CompareTreeItem does, the snapshot side through a TM1Server over
