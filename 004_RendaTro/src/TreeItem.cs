@@ -978,7 +978,7 @@ namespace RendaTro
                         var compareTM1SubsetDefn = (compareDefn.ObjectDefn as CompareTM1SubsetDefn);
                         // The dimension name is compared with the item two levels above the
                         // subset, so this depends on that fixed depth.
-                        foundTreeItem = FindChildTreeItemsByObjectType(ObjectType.Subset).Find(delegate (TreeItem treeItem) { return treeItem.Name == compareTM1SubsetDefn.Subset && treeItem.ParentTreeItem.ParentTreeItem.Name == compareTM1SubsetDefn.DimName; });
+                        foundTreeItem = FindChildTreeItemsByObjectType(compareTM1SubsetDefn.Private == true ? ObjectType.PrivateSubset : ObjectType.Subset).Find(delegate (TreeItem treeItem) { return treeItem.Name == compareTM1SubsetDefn.Subset && treeItem.ParentTreeItem.ParentTreeItem.Name == compareTM1SubsetDefn.DimName; });
                         break;
                     case "CompareTM1ViewDefn":
                         var compareTM1ViewDefn = (compareDefn.ObjectDefn as CompareTM1ViewDefn);
