@@ -131,6 +131,7 @@ namespace RendaTro
             }
             catch (Exception exception)
             {
+                _viewDataDefn.ViewDefn = null;
                 Log.WriteToErrorLog(exception);
                 MessageBox.Show("Could not get view definition for Source View [" + _viewDataDefn.ViewName + "]." + Environment.NewLine + Environment.NewLine + "Error: " + Utils.GetExceptionMessage(exception));
             }
@@ -188,11 +189,6 @@ namespace RendaTro
             {
                 FinishButton.Content = "Save Changes";
 
-                if (!string.IsNullOrEmpty(_viewDataDefn.Name))
-                {
-                    ViewDataNameTextBox.Text = _viewDataDefn.Name;
-                }
-
                 if (!string.IsNullOrEmpty(_viewDataDefn.ViewName))
                 {
                     SourceViewComboBox.Text = _viewDataDefn.ViewName;
@@ -209,6 +205,11 @@ namespace RendaTro
                     {
                         ViewToClearComboBox.Text += " (Private)";
                     }
+                }
+
+                if (!string.IsNullOrEmpty(_viewDataDefn.Name))
+                {
+                    ViewDataNameTextBox.Text = _viewDataDefn.Name;
                 }
             }
 
