@@ -12,7 +12,7 @@ namespace EvviTix.ES
         /// One line: local time, milliseconds since the log timer was reset, level, section, who
         /// asked, the message, the details when there are any, and where it was written from.
         /// For example "2024-05-01 10:00:00.000 +12ms Info Cubes [admin] Loaded 3 cubes
-        /// (TM1APINetManager.3.cs:470 TM1ServerCubes)".
+        /// (TM1APINetManager.CubesAndDimensions.cs:466 TM1ServerCubes)".
         /// </summary>
         public static string FormatEntry(DateTime time, long elapsedMilliseconds, LogLevel level, AppSection section, LogInfo info,
             string message, string details, int sourceLineNumber, string fileName, string function)
