@@ -10,7 +10,7 @@ namespace RendaTro
 {
     public partial class MainWindow : Window
     {
-        private sealed partial class k
+        private sealed partial class ViewContentLoader
         {
             /// <summary>
             /// Loads the source side of a view comparison into treeItem.SourceContent as JSON. A
@@ -19,11 +19,11 @@ namespace RendaTro
             /// </summary>
             internal void LoadSourceView()
             {
-                du.dr.worker.ReportProgress(1, du.progressMessage);
-                TreeItem treeItem = du.dr.treeItem;
-                if (du.dr.compareArgs.SourceServer is TM1Server)
+                viewLoad.compare.worker.ReportProgress(1, viewLoad.progressMessage);
+                TreeItem treeItem = viewLoad.compare.treeItem;
+                if (viewLoad.compare.compareArgs.SourceServer is TM1Server)
                 {
-                    TM1Server tM1Server = du.dr.compareArgs.SourceServer as TM1Server;
+                    TM1Server tM1Server = viewLoad.compare.compareArgs.SourceServer as TM1Server;
                     bool viewFound = false;
                     TreeItem cubeTreeItem = treeItem.FirstParentOfType(ObjectType.Cube);
                     if (cubeTreeItem != null)
@@ -37,7 +37,7 @@ namespace RendaTro
                             TreeItem viewTreeItem = Enumerable.First<TreeItem>(list).FindChildTreeItemByName(compareViewDataDefn.ViewName, false);
                             if (viewTreeItem != null && tM1Server.ObjectExistsOnServer(viewTreeItem))
                             {
-                                viewDefn = tM1Server.GetViewDefn(compareViewDataDefn, du.dr.compareArgs, true);
+                                viewDefn = tM1Server.GetViewDefn(compareViewDataDefn, viewLoad.compare.compareArgs, true);
                                 viewFound = true;
                             }
                         }
@@ -49,7 +49,7 @@ namespace RendaTro
                         // this connection. That is why missing dimensions are checked only on this
                         // path.
                         viewDefn = compareViewDataDefn.ViewDefn;
-                        List<string> missingDimensionNames = Utils.GetMissingDimensionNames(viewDefn, tM1Server, du.dr.dk.AllObjectsTreeItem);
+                        List<string> missingDimensionNames = Utils.GetMissingDimensionNames(viewDefn, tM1Server, viewLoad.compare.mainWindow.AllObjectsTreeItem);
                         if (missingDimensionNames.Count > 0)
                         {
                             string text = "Following dimensions referenced by the view no longer exist on connection [" + tM1Server.Name + "]:";
@@ -75,14 +75,14 @@ namespace RendaTro
                     {
                         // The large-view flags are passed by ref so a choice made here carries
                         // over to later views in the same run.
-                        Utils.PrepareViewDefn(viewDefn, treeItem.Name, tM1Server, compareViewDataDefn.DrillToDetailOnCompare, ref du.dr.dk._suppressLargeViewMessages, ref du.dr.dk._processLargeView);
-                        Dispatcher dispatcher = du.dr.dk.Dispatcher;
+                        Utils.PrepareViewDefn(viewDefn, treeItem.Name, tM1Server, compareViewDataDefn.DrillToDetailOnCompare, ref viewLoad.compare.mainWindow._suppressLargeViewMessages, ref viewLoad.compare.mainWindow._processLargeView);
+                        Dispatcher dispatcher = viewLoad.compare.mainWindow.Dispatcher;
                         // Invoke runs on the UI thread because _progressWindow belongs to the
                         // dispatcher. Cancel is disabled before the blocking server call, which
                         // offers no way to stop midway.
                         dispatcher.Invoke(new Action(() =>
                         {
-                            du.dr.dk._progressWindow.SetCancelEnabled(false);
+                            viewLoad.compare.mainWindow._progressWindow.SetCancelEnabled(false);
                         }));
                         // Forces a normal view query rather than an extract, since the compare
                         // text is built from the view layout.
@@ -123,14 +123,14 @@ namespace RendaTro
             /// </summary>
             internal void LoadDestinationView()
             {
-                du.dr.worker.ReportProgress(0, du.progressMessage);
+                viewLoad.compare.worker.ReportProgress(0, viewLoad.progressMessage);
                 // Cleared first so a destination that yields no view does not carry over the
                 // ESView left by the source load.
                 esView = null;
-                TreeItem treeItem = du.dr.treeItem;
-                if (du.dr.compareArgs.DestinationServer is TM1Server)
+                TreeItem treeItem = viewLoad.compare.treeItem;
+                if (viewLoad.compare.compareArgs.DestinationServer is TM1Server)
                 {
-                    TM1Server tM1Server = du.dr.compareArgs.DestinationServer as TM1Server;
+                    TM1Server tM1Server = viewLoad.compare.compareArgs.DestinationServer as TM1Server;
                     bool viewFound = false;
                     TreeItem cubeTreeItem = treeItem.FirstParentOfType(ObjectType.Cube);
                     if (cubeTreeItem != null)
@@ -141,7 +141,7 @@ namespace RendaTro
                             TreeItem viewTreeItem = Enumerable.First<TreeItem>(list).FindChildTreeItemByName(compareViewDataDefn.ViewName, false);
                             if (viewTreeItem != null && tM1Server.ObjectExistsOnServer(viewTreeItem))
                             {
-                                viewDefn = tM1Server.GetViewDefn(compareViewDataDefn, du.dr.compareArgs, true);
+                                viewDefn = tM1Server.GetViewDefn(compareViewDataDefn, viewLoad.compare.compareArgs, true);
                                 viewFound = true;
                             }
                         }
@@ -150,7 +150,7 @@ namespace RendaTro
                     if (!viewFound)
                     {
                         viewDefn = compareViewDataDefn.ViewDefn;
-                        List<string> missingDimensionNames = Utils.GetMissingDimensionNames(viewDefn, tM1Server, du.dr.dk.AllObjectsTreeItem);
+                        List<string> missingDimensionNames = Utils.GetMissingDimensionNames(viewDefn, tM1Server, viewLoad.compare.mainWindow.AllObjectsTreeItem);
                         if (missingDimensionNames.Count > 0)
                         {
                             string text = "Following dimensions referenced by the view no longer exist on connection [" + tM1Server.Name + "]:";
@@ -172,11 +172,11 @@ namespace RendaTro
                     }
                     if (viewDefn != null && !hasError)
                     {
-                        Utils.PrepareViewDefn(viewDefn, treeItem.Name, tM1Server, compareViewDataDefn.DrillToDetailOnCompare, ref du.dr.dk._suppressLargeViewMessages, ref du.dr.dk._processLargeView);
-                        Dispatcher dispatcher = du.dr.dk.Dispatcher;
+                        Utils.PrepareViewDefn(viewDefn, treeItem.Name, tM1Server, compareViewDataDefn.DrillToDetailOnCompare, ref viewLoad.compare.mainWindow._suppressLargeViewMessages, ref viewLoad.compare.mainWindow._processLargeView);
+                        Dispatcher dispatcher = viewLoad.compare.mainWindow.Dispatcher;
                         dispatcher.Invoke(new Action(() =>
                         {
-                            du.dr.dk._progressWindow.SetCancelEnabled(false);
+                            viewLoad.compare.mainWindow._progressWindow.SetCancelEnabled(false);
                         }));
                         viewDefn.IsExtract = false;
                         esView = tM1Server.TM1APINetManager.TM1ViewByDefn(TM1Server.ConvertToESViewDefn(viewDefn), compareViewDataDefn.ViewIsPrivate);
