@@ -135,7 +135,7 @@ namespace RendaTro
                         _mainWindow.MigrationProfile.Migrate(_rootTreeItem, _toConnection == _mainWindow.SourceConnection, _toConnection, _fromConnection, true);
                     else
                     {
-                        // CR 369822 Suppress warnings for dimensionality migration, confirm instead at start of process.
+                        // Suppress warnings for dimensionality migration, confirm instead at start of process.
                         var suppressWarnings = false;
                         // Every View Data item under AllObjectsTreeItem that passes the current
                         // selection is checked, not only items under _rootTreeItem. This is why
@@ -169,7 +169,7 @@ namespace RendaTro
                         if (this.DialogResult != false)
                         {
                             List<string> migrateWarnings = new List<string>();
-                            // CR 369822 Recursive migrate to get decendants warnings
+                            // Recursive migrate to get decendants warnings
                             _mainWindow.MigrationProfile.PopulateCompareDefnsRecursive(_rootTreeItem, _mainWindow.MigrationProfile.MigrateSelection);
                             migrateWarnings = GetMigrateWarningsRecursive(_rootTreeItem);
 
@@ -238,7 +238,7 @@ namespace RendaTro
                     // onto an existing object (status not New) on a TM1Server destination.
                     if (treeItem.Object == ObjectType.Cube && treeItem.MigrateAction == MigrateActionType.Copy && treeItem.DestinationStatus != Status.New && treeItem.DestinationServer != null && treeItem.DestinationServer is TM1Server)
                     {
-                        //CR 369822 Get dimensionality changes for warning if required
+                        //Get dimensionality changes for warning if required
                         migrateWarnings.AddRange(treeItem.GetDimensionalityMigrateWarnings(false));
                     }
                 }

@@ -512,11 +512,9 @@ namespace TM1APINet
                         // value per non-zero member.
                         hCurrentElem = TM1ObjectPropertyGet(Rows.hElemIDPool, hCurrentMember, TM1ObjectName());
 
-                        //17.6.2 B ISSUE-15: Unable to select attributes by their names in views using element method              
                         if (aryPrimaryAttribute[j - 1])
                             aryAttribPrimary[i - 1, j - 1] = TM1ObjectListHandleByNameGetFast(hPool, hCurrentMember, TM1ObjectAttributes(), aryElemNames[j - 1]);
 
-                        //17.6.2 B ISSUE-15: Unable to select attributes by their names in views using element method               
                         if (aryFormatAttribute[j - 1])
                             aryAttribFormat[i - 1, j - 1] = TM1ObjectListHandleByNameGetFast(hPool, hCurrentMember, TM1ObjectAttributes(), "Format");
 
