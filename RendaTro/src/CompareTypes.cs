@@ -170,8 +170,8 @@ namespace RendaTro
             {
                 return null;
             }
-            ESBase defn = (object)compareDefn.ObjectDefnVisual != null ? compareDefn.ObjectDefnVisual : compareDefn.ObjectDefn;
-            if ((object)defn == null)
+            ESBase defn = compareDefn.ObjectDefnVisual != null ? compareDefn.ObjectDefnVisual : compareDefn.ObjectDefn;
+            if (defn == null)
             {
                 return null;
             }

@@ -30,7 +30,7 @@ namespace RendaTro
                         {
                             // The cast to object forces a reference null check, bypassing any
                             // overloaded equality on the definition type.
-                            if ((object)treeItem.SourceCompareDefn.ObjectDefnVisual != null)
+                            if (treeItem.SourceCompareDefn.ObjectDefnVisual != null)
                             {
                                 treeItem.SourceContent = Utils.ESObjectToString(treeItem.SourceCompareDefn.ObjectDefnVisual, OutputFormat.Json);
                                 // Exact type match, so a subclass of CompareTM1ProcessDefn does
@@ -49,12 +49,12 @@ namespace RendaTro
                         treeItem.SourceCompareDefn = compareArgs.SourceServer.GetCompareDefn(treeItem, compareArgs);
                         if (treeItem.SourceCompareDefn != null && treeItem.Object != ObjectType.Attribute)
                         {
-                            if ((object)treeItem.SourceCompareDefn.ObjectDefnVisual != null)
+                            if (treeItem.SourceCompareDefn.ObjectDefnVisual != null)
                             {
                                 treeItem.SourceContent = Utils.ESObjectToString(treeItem.SourceCompareDefn.ObjectDefnVisual, OutputFormat.Json);
                                 isProcessDefn = treeItem.SourceCompareDefn.ObjectDefnVisual.GetType() == typeof(CompareTM1ProcessDefn);
                             }
-                            else if ((object)treeItem.SourceCompareDefn.ObjectDefn != null)
+                            else if (treeItem.SourceCompareDefn.ObjectDefn != null)
                             {
                                 treeItem.SourceContent = Utils.ESObjectToString(treeItem.SourceCompareDefn.ObjectDefn, OutputFormat.Json);
                                 isProcessDefn = treeItem.SourceCompareDefn.ObjectDefn.GetType() == typeof(CompareTM1ProcessDefn);
@@ -94,7 +94,7 @@ namespace RendaTro
                     {
                         if (treeItem.DestinationCompareDefn != null && treeItem.Object != ObjectType.Attribute)
                         {
-                            if ((object)treeItem.DestinationCompareDefn.ObjectDefnVisual != null)
+                            if (treeItem.DestinationCompareDefn.ObjectDefnVisual != null)
                             {
                                 treeItem.DestinationContent = Utils.ESObjectToString(treeItem.DestinationCompareDefn.ObjectDefnVisual, OutputFormat.Json);
                                 isProcessDefn = treeItem.DestinationCompareDefn.ObjectDefnVisual.GetType() == typeof(CompareTM1ProcessDefn);
@@ -111,12 +111,12 @@ namespace RendaTro
                         treeItem.DestinationCompareDefn = compareArgs.DestinationServer.GetCompareDefn(treeItem, compareArgs);
                         if (treeItem.DestinationCompareDefn != null && treeItem.Object != ObjectType.Attribute)
                         {
-                            if ((object)treeItem.DestinationCompareDefn.ObjectDefnVisual != null)
+                            if (treeItem.DestinationCompareDefn.ObjectDefnVisual != null)
                             {
                                 treeItem.DestinationContent = Utils.ESObjectToString(treeItem.DestinationCompareDefn.ObjectDefnVisual, OutputFormat.Json);
                                 isProcessDefn = treeItem.DestinationCompareDefn.ObjectDefnVisual.GetType() == typeof(CompareTM1ProcessDefn);
                             }
-                            else if ((object)treeItem.DestinationCompareDefn.ObjectDefn != null)
+                            else if (treeItem.DestinationCompareDefn.ObjectDefn != null)
                             {
                                 treeItem.DestinationContent = Utils.ESObjectToString(treeItem.DestinationCompareDefn.ObjectDefn, OutputFormat.Json);
                                 isProcessDefn = treeItem.DestinationCompareDefn.ObjectDefn.GetType() == typeof(CompareTM1ProcessDefn);

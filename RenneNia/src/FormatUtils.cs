@@ -95,7 +95,7 @@ namespace RenneNia
         public static string GetFormattedValue(string sTM1Format, double dVal)
         {
             string formattedType = "";
-            return GetFormattedValue(sTM1Format, (object)dVal, ref formattedType);
+            return GetFormattedValue(sTM1Format, dVal, ref formattedType);
         }
 
         public static bool ConvertToTM1Value(string sVal, out double dVal)
@@ -152,7 +152,7 @@ namespace RenneNia
         public static string GetFormattedValue(string sTM1Format, string sVal)
         {
             string formattedType = "";
-            return GetFormattedValue(sTM1Format, (object)sVal, ref formattedType);
+            return GetFormattedValue(sTM1Format, sVal, ref formattedType);
         }
 
         public static string GetFormattedValue(string sTM1Format, object oVal, ref string formattedType)

@@ -523,7 +523,7 @@ namespace TM1APINet
             {
                 // The native entry point takes raw pointers, so the handles are unwrapped in an
                 // unsafe context.
-                _dllTM1ValObjectGet(((IntPtr)hConnectUser).ToPointer(), hObject.ToPointer(), hDestObject.Handle.ToPointer());
+                _dllTM1ValObjectGet(hConnectUser.ToPointer(), hObject.ToPointer(), hDestObject.Handle.ToPointer());
             }
             catch (Exception ex)
             {
@@ -702,7 +702,7 @@ namespace TM1APINet
             {
                 // A pool belongs to the user connection, and every value built in it is freed
                 // together when it is destroyed.
-                hValue = (IntPtr)_dllTM1ValPoolCreate(((IntPtr)hConnectUser).ToPointer());
+                hValue = (IntPtr)_dllTM1ValPoolCreate(hConnectUser.ToPointer());
             }
             catch (Exception ex)
             {

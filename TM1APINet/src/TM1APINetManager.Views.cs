@@ -53,7 +53,7 @@ namespace TM1APINet
                 // An error handle yields a count of 0 instead of an exception, so callers cannot
                 // tell an error from an empty axis.
                 if (!TM1IsError(hTuples))
-                    iVal = (int)TM1ValIndexGet(hTuples);
+                    iVal = TM1ValIndexGet(hTuples);
             }
             catch (Exception ex)
             {
