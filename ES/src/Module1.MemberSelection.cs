@@ -70,7 +70,6 @@ internal static partial class Module1
 		// The handle is read as a 64-bit value stored at ptr.
 		System.IntPtr intPtr = new System.IntPtr(*(long*)ptr);
 		System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)intPtr;
-		DatabaseCallbacks databaseCallbacks = (DatabaseCallbacks)handle.Target;
-		return databaseCallbacks;
+		return (DatabaseCallbacks)handle.Target;
 	}
 }

@@ -507,8 +507,7 @@ namespace ESManager
             procDefn.WizardData.AdditionalValues.Add(new SerializableTuple("CubeLogChanges", "0"));     //disable logging
 
             // Create the process
-            ESProcessDefn proc = TM1CreateProcessByDefn(procDefn);
-            return proc;
+            return TM1CreateProcessByDefn(procDefn);
         }
 
         /// <summary>

@@ -200,8 +200,7 @@ namespace RendaTro
                 {
                     var serializer = new DataContractSerializer(typeof(Snapshot),
                         new List<Type> { typeof(TM1Connection) });
-                    var snapshot = (Snapshot)serializer.ReadObject(stream);
-                    return snapshot;
+                    return (Snapshot)serializer.ReadObject(stream);
                 }
                 catch (Exception e)
                 {

@@ -829,8 +829,7 @@ namespace RendaTro
         public CompareTM1DimensionDefn GetTM1DefnDimension(string dimensionName, Args args)
         {
             //This is a container definition only, does not contain data until member defns, hierarchy defns, and/or subsets are retrieved from the server
-            var compareTM1DimensionDefn = new CompareTM1DimensionDefn(dimensionName);
-            return compareTM1DimensionDefn;
+            return new CompareTM1DimensionDefn(dimensionName);
         }
 
         /// <summary>
@@ -842,8 +841,7 @@ namespace RendaTro
         public CompareTM1HierarchyDefn GetTM1DefnHierarchy(string dimensionName, string hierarchyName, Args args)
         {
             //This is a container definition only, does not contain data until member defns are retrieved from the server
-            var compareTM1HierarchyDefn = new CompareTM1HierarchyDefn(dimensionName, hierarchyName);
-            return compareTM1HierarchyDefn;
+            return new CompareTM1HierarchyDefn(dimensionName, hierarchyName);
         }
 
         /// <summary>

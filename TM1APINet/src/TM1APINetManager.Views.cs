@@ -524,8 +524,7 @@ namespace TM1APINet
             }
             // The definition is always requested as flattened, whatever the caller passed.
             esViewDefn.IsFlattened = true;
-            ESView esView = _oDataNet.GetView(esViewDefn, onObjectCreated);
-            return esView;
+            return _oDataNet.GetView(esViewDefn, onObjectCreated);
         }
         /// <summary>
         /// Clear or zero out a view dimension.
