@@ -296,7 +296,7 @@ namespace TM1APINet
                 // position 1.
                 for (int i = 0; i < iCount; i++)
                 {
-                    hSandbox = TM1ObjectPrivateListHandleByIndexGet(hWorkPool, hServer, _dllTM1ServerSandboxes(hConnectUser, hServer), i + 1);
+                    hSandbox = TM1ObjectPrivateListHandleByIndexGet(hWorkPool, hServer, hSandboxes, i + 1);
                     // An error handle stops the loop early. The list holds only the sandboxes read
                     // up to that point and no exception is raised.
                     if (TM1IsError(hSandbox))
@@ -566,15 +566,22 @@ namespace TM1APINet
         {
             // buildup the view
             string prevActiveSandBox = TM1SandboxGetActive();
-            // This switches the server's active sandbox as a side effect, and the switch stays in
-            // place after the view is returned.
+            // The server's active sandbox is switched for the read and set back afterwards.
             TM1SandboxSetActive(SandboxName);
             ESViewDefn vd = new ESViewDefn();
             vd.CubeName = CubeName;
             vd.ViewName = ViewName;
             vd.UseLabels = UseLabels;
             vd.SandboxName = SandboxName;
-            return TM1ViewByDefn(vd, privateView: false);
+            try
+            {
+                return TM1ViewByDefn(vd, privateView: false);
+            }
+            finally
+            {
+                // The base model is named "Base", which TM1SandboxSetActive takes as blank.
+                TM1SandboxSetActive(string.Equals(prevActiveSandBox, "base", StringComparison.OrdinalIgnoreCase) ? null : prevActiveSandBox);
+            }
         }
 
         public void TM1SandboxViewByXML(string ViewDefnXML, String SandboxName)

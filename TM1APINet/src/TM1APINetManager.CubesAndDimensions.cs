@@ -49,8 +49,8 @@ namespace TM1APINet
                 try
                 {
                     // The error is reported only when the caller passed a non-null errorInfo. With
-                    // a null errorInfo the method returns silently and nothing shows that no chore
-                    // was created.
+                    // a null errorInfo the checks below return silently, and an exception is
+                    // thrown on to the caller.
                     if (choreDefn == null)
                     {
                         // Error 02 - Chore Definition is not supplied.
@@ -220,6 +220,8 @@ namespace TM1APINet
                 {
                     if (errorInfo != null)
                         errorInfo = new Error("E-ESAPI-CHOR-0002", e.Message, e);
+                    else
+                        throw;
                 }
                 finally
                 {

@@ -692,9 +692,11 @@ namespace TM1APINet
       FileInfo fileInfo = new FileInfo(fileName);
       if (!fileInfo.Directory.Exists)
         fileInfo.Directory.Create();
-      // WriteAllBytes is given whatever TM1BlobContentGet returned, including null when the blob
-      // is missing or empty.
-      File.WriteAllBytes(fileName, buffer);
+      // Natively null means the blob is missing or could not be opened. Over OData an empty blob
+      // comes back as null too, and is written as an empty file.
+      if (buffer == null && !_use_OData)
+        throw new Exception("Unable to read blob [" + blobName + "].");
+      File.WriteAllBytes(fileName, buffer ?? new byte[0]);
     }
     #endregion
 

@@ -209,6 +209,7 @@ namespace Backend.Tests.Native
             defn.Processes.Add(step);
 
             manager.ChoreCreate(defn);
+            Assert.Contains("already exists", Assert.ThrowsAny<Exception>(() => manager.ChoreCreate(defn)).Message);
             ESChoreDefn read = manager.TM1ChoreDefnGet("Weekly");
 
             Assert.Equal("2026-01-05T06:00:00Z", read.StartTime);
@@ -238,6 +239,8 @@ namespace Backend.Tests.Native
 
             manager.TM1SandboxCreate("Plan", null);
             manager.TM1SandboxCreate("Plan 2", "Plan");
+            Assert.ThrowsAny<Exception>(() => manager.TM1SandboxView("Sales", "Default", false, "Plan"));
+            Assert.Equal("Base", manager.TM1SandboxGetActive());
             Assert.Equal(new[] { "Draft", "Plan", "Plan 2" }, manager.TM1ServerSandboxes().Select(x => x.Name));
             manager.TM1SandboxSetActive("Plan 2");
             Assert.Equal("Plan 2", manager.TM1SandboxGetActive());
@@ -263,6 +266,7 @@ namespace Backend.Tests.Native
             Assert.Equal("hello", File.ReadAllText(file));
             manager.TM1BlobDelete("Fresh.txt");
             Assert.Null(manager.TM1BlobContentGet("Fresh.txt"));
+            Assert.Equal("Unable to read blob [Fresh.txt].", Assert.ThrowsAny<Exception>(() => manager.TM1BlobContentWriteToFile("Fresh.txt", file)).Message);
         }
 
         [Fact]

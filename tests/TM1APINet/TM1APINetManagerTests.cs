@@ -234,6 +234,10 @@ namespace Backend.Tests.TM1APINet
             manager.ApplicationCreate(new ESApplicationDefn { Name = "Finance", ApplicationTypeEnum = ESApplicationType.Blobs, Data = Convert.ToBase64String(Encoding.UTF8.GetBytes("plan")) });
 
             Assert.Equal("plan", Encoding.UTF8.GetString(manager.TM1BlobContentGet("Finance")));
+            manager.TM1BlobCreate("Empty.txt");
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "out", "empty.txt");
+            manager.TM1BlobContentWriteToFile("Empty.txt", file);
+            Assert.Empty(File.ReadAllBytes(file));
             manager.TM1BlobDelete("Finance");
             Assert.Null(manager.TM1BlobContentGet("Finance"));
             Assert.Equal("Finance", manager.TM1ApplicationEntries().Single().Name);
