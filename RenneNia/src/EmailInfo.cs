@@ -114,9 +114,9 @@ namespace RenneNia
             mailMessage.Subject = ErrorSubject;
             mailMessage.Body = ErrorBody;
 
-            // Recipients are separated by semicolons; an empty entry, as from a trailing ';',
-            // makes MailAddressCollection.Add throw before anything is sent.
-            foreach (string recipient in ErrorRecipients.Split(';')) mailMessage.To.Add(recipient);
+            // Recipients are separated by semicolons; empty entries, as from a trailing ';', are
+            // skipped, since MailAddressCollection.Add throws on them.
+            foreach (string recipient in ErrorRecipients.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)) mailMessage.To.Add(recipient);
 
             smtpClient.Send(mailMessage);
 
@@ -132,7 +132,7 @@ namespace RenneNia
             mailMessage.Subject = SuccessSubject;
             mailMessage.Body = SuccessBody;
 
-            foreach (string recipient in SuccessRecipients.Split(';')) mailMessage.To.Add(recipient);
+            foreach (string recipient in SuccessRecipients.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)) mailMessage.To.Add(recipient);
 
             smtpClient.Send(mailMessage);
         }

@@ -837,8 +837,10 @@ namespace RenneNia
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
                 // The timeout is in milliseconds. If it runs out, the finally block kills the
-                // still-running process.
-                process.WaitForExit(data.Timeout);
+                // still-running process. Once it has exited, the untimed wait lets the output
+                // handlers finish with the last lines.
+                if (process.WaitForExit(data.Timeout))
+                    process.WaitForExit();
 
                 // if there was an error and there's no passport string throw an error
                 if (!String.IsNullOrEmpty(processError) && String.IsNullOrEmpty(camPassportString))

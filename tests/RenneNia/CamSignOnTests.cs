@@ -99,6 +99,26 @@ namespace Backend.Tests.RenneNia
             Assert.Empty(_requests);
         }
 
+        /// <summary>
+        /// The script writes many lines before its passport line, so that line is still being read when it exits.
+        /// </summary>
+        [Fact]
+        public void Version11PassportIsReadFromTheScriptsLastLine()
+        {
+            string script = Path.Combine(MiscUtils.GetCurrentDirectory(), Resource.DefaultHeadlessBrowserScriptName);
+            File.WriteAllText(script, "yes x | head -n 100000; echo cam_passport=AB12\n");
+            var connection = new TM1Connection { VersionMajor = 11, CamUri = _uri, UserName = "admin", Password = "apple", HeadlessBrowserPath = "/bin/sh", AuthScriptTimeout = 60000 };
+
+            try
+            {
+                Assert.Equal("AB12", MiscUtils.CAMPassportGet(connection));
+            }
+            finally
+            {
+                File.Delete(script);
+            }
+        }
+
         [Fact]
         public void NamespacesAreReadFromTheLogonPage()
         {

@@ -95,12 +95,16 @@ namespace Backend.Tests.RenneNia
             email.SendErrorEmail();
             email.SendSuccessEmail();
 
-            Assert.Equal(3, _received.Count);
+            email.ErrorRecipients = "ops@example.test;;lead@example.test;";
+            email.SendErrorEmail();
+
+            Assert.Equal(4, _received.Count);
             Assert.Contains("RCPT TO:<ops@example.test>", _received[0]);
             Assert.Contains("Subject: Load done", _received[0]);
             Assert.Contains("RCPT TO:<lead@example.test>", _received[1]);
             Assert.Contains("Subject: Load failed", _received[1]);
             Assert.Contains("Subject: Load done", _received[2]);
+            Assert.Contains("RCPT TO:<lead@example.test>", _received[3]);
         }
 
         [Fact]
