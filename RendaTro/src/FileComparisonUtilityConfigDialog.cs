@@ -45,12 +45,12 @@ namespace RendaTro
         private void LoadConfiguration()
         {
             DownloadLinkLabel.Text = string.Empty;
+            // Set before the path and parameters. A name that matches an item selects it, and that
+            // runs DefaultComboBox_SelectedIndexChanged, which puts that utility's default path
+            // and parameters in the boxes; the saved ones then replace them.
+            DefaultComboBox.Text = Properties.Settings.Default.FileComparisonUtility;
             UtilityPathTextBox.Text = Properties.Settings.Default.FileComparisonUtilityPath;
             CommandLineParametersTextbox.Text = Properties.Settings.Default.FileComparisonUtilityParameters;
-            // Set after the path and parameters. A name that matches an item selects it, and that
-            // runs DefaultComboBox_SelectedIndexChanged, which can put that utility's default path
-            // and parameters in the boxes.
-            DefaultComboBox.Text = Properties.Settings.Default.FileComparisonUtility;
         }
 
         private void SaveButton_Click(object sender, EventArgs e)

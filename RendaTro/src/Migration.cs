@@ -31,10 +31,10 @@ namespace RendaTro
         private bool _hasWarnings;
         IntPtr _workPoolHandle = IntPtr.Zero;
         private MigrationPackage _migrationPackage;
-        private ConcurrentBag<MigrationItem> _migrationItems = new ConcurrentBag<MigrationItem>();
+        private BlockingCollection<MigrationItem> _migrationItems = new BlockingCollection<MigrationItem>();
         public bool OutputToMigrationPackageFile { get; set; }
         [DataMember(IsRequired = false, EmitDefaultValue = false)]
-        public ConcurrentBag<MigrationItem> MigrationItems { get { return _migrationItems; } }
+        public BlockingCollection<MigrationItem> MigrationItems { get { return _migrationItems; } }
         [DataMember(IsRequired = false, EmitDefaultValue = false)]
         public SelectionType MigrateSelection { get; set; }
         [DataMember(IsRequired = false, EmitDefaultValue = false)]
@@ -414,7 +414,7 @@ namespace RendaTro
                         BuildMigrationReport(args, ref document);
                         migrateReport.ContentTextBox.Document = document;
 
-                        _migrationItems = new ConcurrentBag<MigrationItem>();
+                        _migrationItems = new BlockingCollection<MigrationItem>();
 
                         migrateReport.Owner = _mainWindow;
                         bool? isOkToContinue = migrateReport.ShowDialog();
@@ -1344,7 +1344,7 @@ namespace RendaTro
                 }
             }
         }
-        private ConcurrentBag<MigrationItem> OrderMigrationItems()
+        private BlockingCollection<MigrationItem> OrderMigrationItems()
         {
             if (Utils.IsTrialExpired()) { return null; }
             List<MigrationItem> orderedMigrationItems = new List<MigrationItem>();
@@ -1397,7 +1397,7 @@ namespace RendaTro
             orderedMigrationItems.AddRange(applicationItems.FindAll(delegate (MigrationItem migrationItem) { return migrationItem != null && migrationItem.MigrateAction != MigrateActionType.Ignore && migrationItem.MigrateAction != MigrateActionType.Delete && migrationItem.TreeItem.Object == ObjectType.Folder; }));
             orderedMigrationItems.AddRange(applicationItems.FindAll(delegate (MigrationItem migrationItem) { return migrationItem != null && migrationItem.MigrateAction != MigrateActionType.Ignore && migrationItem.MigrateAction != MigrateActionType.Delete && !(migrationItem.TreeItem.Object == ObjectType.Folder); }));
 
-            return new ConcurrentBag<MigrationItem>(orderedMigrationItems);
+            return new BlockingCollection<MigrationItem>(new ConcurrentQueue<MigrationItem>(orderedMigrationItems));
         }
 
         private void GenerateMigratePreviewReport(MigrationArgs migrationArgs)

@@ -10,18 +10,18 @@ namespace RendaTro
         #region Convert
         /// <summary>
         /// Values that are not bool are ignored, which includes the UnsetValue a binding gives
-        /// before it resolves. If any bool is true the result is Visible.
+        /// before it resolves. If every bool is true the result is Visible.
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            bool retVal = false;
+            bool retVal = true;
             foreach (Object value in values)
             {
                 // the values can accidentally be a double
                 if (value is bool)
                 {
-                    // this boolean operator specifies an "or", which means if any of the bools are true, it returns true
-                    retVal = retVal || (bool)value;
+                    // this boolean operator specifies an "and", which means if any of the bools are false, it returns false
+                    retVal = retVal && (bool)value;
                 }
             }
 

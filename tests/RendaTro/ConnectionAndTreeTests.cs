@@ -182,5 +182,29 @@ namespace Backend.Tests.RendaTro
                 }
             }
         }
+
+        /// <summary>
+        /// The dialog opens with the saved parameters of a known utility, not that utility's defaults.
+        /// </summary>
+        [Fact]
+        public void UtilityDialogShowsTheSavedParameters()
+        {
+            string[] before = { Settings.Default.FileComparisonUtility, Settings.Default.FileComparisonUtilityParameters };
+            try
+            {
+                Settings.Default.FileComparisonUtility = "WinMerge";
+                Settings.Default.FileComparisonUtilityParameters = "/e /x";
+
+                using (var dialog = new FileComparisonUtilityConfigDialog())
+                {
+                    Assert.Equal("/e /x", dialog.CommandLineParametersTextbox.Text);
+                }
+            }
+            finally
+            {
+                Settings.Default.FileComparisonUtility = before[0];
+                Settings.Default.FileComparisonUtilityParameters = before[1];
+            }
+        }
     }
 }
