@@ -239,6 +239,7 @@ namespace Backend.Tests.Native
 
             manager.TM1SandboxCreate("Plan", null);
             manager.TM1SandboxCreate("Plan 2", "Plan");
+            // The view read fails here (no REST connection); the active sandbox is set back all the same.
             Assert.ThrowsAny<Exception>(() => manager.TM1SandboxView("Sales", "Default", false, "Plan"));
             Assert.Equal("Base", manager.TM1SandboxGetActive());
             Assert.Equal(new[] { "Draft", "Plan", "Plan 2" }, manager.TM1ServerSandboxes().Select(x => x.Name));
